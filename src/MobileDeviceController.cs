@@ -19,7 +19,7 @@ namespace GALLANIX.WebServer.Controllers
         public MobileDeviceController(IServiceProvider provider) : base(provider)
         {
             // Reads the session before any action runs; the GUID output is discarded.
-            WebSessionInfo.GetLoggedInUserInfo(out Guid UserGuidID, out int UserID, out string UserName);
+            WebSessionInfo.GetLoggedInUserInfo(out string UserGuidID, out int UserID, out string UserName);
             LoggedInUserId = UserID;
             LoggedInUsername = UserName;
             // Stored as int via a cast from the session's locale value.

@@ -1,0 +1,7 @@
+// Namespaces of the program's own that the controllers import and that hold nothing yet.
+
+namespace GALLANIX.Web.Business { }
+
+namespace GALLANIX.WebServer.Model.ViewModels { }
+
+namespace GALLANIX.WebServer.Handlers.Edge.Helpers { }

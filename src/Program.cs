@@ -1,0 +1,36 @@
+using System;
+using System.IO;
+using CommServeStub;
+using CVWebLibStandard;
+using GALLANIX.WebServer.Middleware;
+using GALLANIX.WebServer.Services;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.DependencyInjection;
+using Newtonsoft.Json;
+
+/// <summary>
+/// The web server's start: controllers with Newtonsoft JSON, the services and the stand-ins
+/// of the servers behind it, the sign-in middleware and the exception filter.
+/// </summary>
+public partial class Program
+{
+    public static void Main(string[] args)
+    {
+        WebApplicationBuilder builder = WebApplication.CreateBuilder(args);
+
+        AppConf.Configure(builder.Configuration);
+        string dataFile = Path.Combine(AppContext.BaseDirectory, builder.Configuration["CommServe:DataFile"]);
+        builder.Services.AddSingleton(CommServe.Start(dataFile));
+
+        builder.Services.AddHttpContextAccessor();
+        builder.Services.AddMemoryCache();
+        builder.Services.AddSingleton<IApplicationCacheService, ApplicationCacheService>();
+        builder.Services.AddControllers(options => options.Filters.Add(new CVExceptionFilter()))
+            .AddNewtonsoftJson(options => options.SerializerSettings.NullValueHandling = NullValueHandling.Ignore);
+
+        WebApplication app = builder.Build();
+        app.UseMiddleware<SignInMiddleware>();
+        app.MapControllers();
+        app.Run();
+    }
+}

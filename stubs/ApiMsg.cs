@@ -1,0 +1,7 @@
+// Stand-in for the maker's API messages (ApiMsg): the messages the web server's code uses.
+namespace ApiMsg
+{
+    public class SetMobileInstalledAppPropReq
+    {
+    }
+}
