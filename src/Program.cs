@@ -1,9 +1,11 @@
 using System;
 using System.IO;
 using CommServeStub;
+using ContentStoreStub;
 using CVWebLibStandard;
 using GALLANIX.WebServer.Middleware;
 using GALLANIX.WebServer.Services;
+using IndexServerStub;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;
@@ -21,6 +23,8 @@ public partial class Program
         AppConf.Configure(builder.Configuration);
         string dataFile = Path.Combine(AppContext.BaseDirectory, builder.Configuration["CommServe:DataFile"]);
         builder.Services.AddSingleton(CommServe.Start(dataFile));
+        builder.Services.AddSingleton(new IndexServer());
+        builder.Services.AddSingleton(new ContentStore(Path.Combine(builder.Environment.ContentRootPath, builder.Configuration["ContentStore:Folder"])));
 
         builder.Services.AddHttpContextAccessor();
         builder.Services.AddMemoryCache();

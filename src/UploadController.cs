@@ -42,8 +42,8 @@ namespace GALLANIX.WebServer.Controllers
 
         private void ReadQueryParams()
         {
-            uploadType = GetConvertParameter<string>("uploadType", String.Empty);
-            requestId = GetConvertParameter<string>("requestId", String.Empty);
+            uploadType = GetConvertParameter("uploadType", String.Empty);
+            requestId = GetConvertParameter("requestId", String.Empty);
             verifyBlockLevelFileIntegrity = GetConvertParameter<bool>("verifyBlockLevelFileIntegrity", false);
             forceRestart = GetConvertParameter<bool>("forceRestart", false);
         }

@@ -10,3 +10,30 @@ namespace AppMsg
         public const string EXCLUSIONS_FOR_EDGEDRIVE_UPLOAD = "EdgeDriveExclusionsForUpload";
     }
 }
+
+namespace AppMsg
+{
+    using System.Collections.Generic;
+
+    public class NameValueMap
+    {
+        public string name { get; set; }
+        public string value { get; set; }
+    }
+
+    public class NameValueMaps
+    {
+        public List<NameValueMap> nameValues { get; set; } = new List<NameValueMap>();
+    }
+
+    /// <summary>
+    /// An index item to add, change or delete: oldProperties pick the documents,
+    /// customProperties are the fields to set.
+    /// </summary>
+    public class CVCentralIndexItem
+    {
+        public int tranClientId { get; set; }
+        public NameValueMaps oldProperties { get; set; }
+        public NameValueMaps customProperties { get; set; }
+    }
+}

@@ -4,6 +4,8 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;
 
 namespace CommServeStub
@@ -28,20 +30,23 @@ namespace CommServeStub
     public partial class CommServe
     {
         /// <summary>
-        /// The running program's CommServe, which the maker's libraries (created with new) reach.
+        /// The CommServe of the running program that serves the current request, which the
+        /// maker's libraries (created with new) reach.
         /// </summary>
-        public static CommServe Instance { get; private set; }
+        public static CommServe Instance
+        {
+            get { return new HttpContextAccessor().HttpContext.RequestServices.GetRequiredService<CommServe>(); }
+        }
 
         public List<CommServeUser> users { get; set; } = new List<CommServeUser>();
         public Dictionary<string, string> globalParameters { get; set; } = new Dictionary<string, string>();
 
         /// <summary>
-        /// Loads the starting data and makes it the running program's CommServe.
+        /// Loads the starting data.
         /// </summary>
         public static CommServe Start(string dataFile)
         {
-            Instance = JsonConvert.DeserializeObject<CommServe>(File.ReadAllText(dataFile));
-            return Instance;
+            return JsonConvert.DeserializeObject<CommServe>(File.ReadAllText(dataFile));
         }
 
         /// <summary>
@@ -52,6 +57,14 @@ namespace CommServeStub
             lock (this)
             {
                 return users.FirstOrDefault(u => u.token == token);
+            }
+        }
+
+        public CommServeUser GetUser(int userId)
+        {
+            lock (this)
+            {
+                return users.FirstOrDefault(u => u.id == userId);
             }
         }
     }

@@ -7,3 +7,13 @@ namespace CvEntitiesMsg
         CLIENT
     }
 }
+
+namespace CvEntitiesMsg
+{
+    public class UserEntity
+    {
+        public string userGUID { get; set; }
+        public int userId { get; set; }
+        public string userName { get; set; }
+    }
+}

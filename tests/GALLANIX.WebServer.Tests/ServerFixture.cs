@@ -21,12 +21,24 @@ namespace GALLANIX.WebServer.Tests
         public const string Alice = "alice-token";
         public const string Bob = "bob-token";
 
+        public const long QuotaBytes = 1000000;
+
+        /// <summary>
+        /// The CommServe's starting data, when not the stand-in's own.
+        /// </summary>
+        public string DataFile { get; set; }
+
         private readonly string dataFolder = Path.Combine(Path.GetTempPath(), "backend-tests-" + Guid.NewGuid().ToString("N"));
 
         protected override void ConfigureWebHost(IWebHostBuilder builder)
         {
             builder.UseSetting("ContentStore:Folder", Path.Combine(dataFolder, "contentstore"));
             builder.UseSetting("RestoreFolder", Path.Combine(dataFolder, "restore"));
+            builder.UseSetting("Drive:QuotaBytes", QuotaBytes.ToString());
+            if (DataFile != null)
+            {
+                builder.UseSetting("CommServe:DataFile", DataFile);
+            }
         }
 
         /// <summary>
@@ -40,6 +52,26 @@ namespace GALLANIX.WebServer.Tests
                 client.DefaultRequestHeaders.Add("Authtoken", token);
             }
             return client;
+        }
+
+        /// <summary>
+        /// Sends a simple upload: the file's name and parent path in base64 headers, the bytes as the body.
+        /// </summary>
+        public static async Task<JToken> Upload(HttpClient client, string route, string name, string parentPath, byte[] bytes, params (string, string)[] headers)
+        {
+            HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, route) { Content = new ByteArrayContent(bytes) };
+            if (name != null)
+            {
+                request.Headers.Add("FileName", Convert.ToBase64String(Encoding.UTF8.GetBytes(name)));
+            }
+            request.Headers.Add("ParentFolderPath", Convert.ToBase64String(Encoding.UTF8.GetBytes(parentPath)));
+            foreach ((string header, string value) in headers)
+            {
+                request.Headers.Add(header, value);
+            }
+            HttpResponseMessage response = await client.SendAsync(request);
+            JToken body = await Read(response);
+            return response.IsSuccessStatusCode ? body : new JObject { ["status"] = (int)response.StatusCode, ["body"] = body };
         }
 
         public static StringContent Json(object body)

@@ -1,0 +1,367 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Security.Cryptography;
+using AppMsg;
+using CommonMsg;
+using CommServeStub;
+using ContentStoreStub;
+using DM2ContentIndexingMsg;
+using GALLANIX.WebServer.Controllers;
+using GALLANIX.WebServer.Controllers.Impl;
+using GALLANIX.WebServer.Handlers.Edge.Helpers;
+using GALLANIX.WebServer.Services;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace GALLANIX.WebServer.Handlers.Edge
+{
+    /// <summary>
+    /// The answer to an upload: the stored item's fileId, versionId and path, the requestId of
+    /// a chunked upload that is still open, or the error that refused it.
+    /// </summary>
+    public class SimpleUploadResponse
+    {
+        public int errorCode { get; set; }
+        public string errorMessage { get; set; }
+        public string requestId { get; set; }
+        public string fileId { get; set; }
+        public string versionId { get; set; }
+        public int version { get; set; }
+        public string path { get; set; }
+    }
+
+    /// <summary>
+    /// Where an upload lands: a store, and the full index path of the folder that its paths are relative to.
+    /// </summary>
+    public class UploadTarget
+    {
+        public CommServeSubclient store { get; set; }
+        public string basePath { get; set; }
+    }
+
+    /// <summary>
+    /// The drive's operations on the user's stores, shares and clients' file systems.
+    /// </summary>
+    public class CVWebHandlerDrive : CVWebHandlerBase
+    {
+        #region Members
+
+        public const string FileNameHeader = "FileName";
+        public const string ParentFolderPathHeader = "ParentFolderPath";
+        public const string FileSizeHeader = "FileSize";
+        public const string FileModifiedTimeHeader = "FileModifiedtime";
+        public const string ChunkHashHeader = "ChunkHash";
+        public const string FullFileUpload = "fullFile";
+        public const string ChunkedFileUpload = "chunkedFile";
+
+        private const int PendingUploadSeconds = 60 * 60;
+
+        /// <summary>
+        /// Resolves where an upload lands; may take the store's part off the parent path.
+        /// </summary>
+        private delegate UploadTarget TargetResolver(ref string parentPath);
+
+        /// <summary>
+        /// A chunked upload that is still open, kept in the application cache under its requestId.
+        /// </summary>
+        private class PendingUpload
+        {
+            public int userId;
+            public UploadTarget target;
+            public string name;
+            public string parentPath;
+            public long size;
+            public long modifiedTime;
+            public long received;
+        }
+
+        #endregion
+
+        #region Stores
+
+        /// <summary>
+        /// The signed-in user's content store of the given type, created when it does not exist.
+        /// </summary>
+        public CommServeSubclient CreateEdgeDriveContentStore(string storeType)
+        {
+            if (WebSessionInfo.UserId <= 0)
+            {
+                throw new HandlerException(HttpStatusCode.Unauthorized, "Sign in to reach the content stores.");
+            }
+            CommServeSubclient store = CommServe.FindOrCreateUserStore(WebSessionInfo.UserId, CommServeSubclient.ContentStore, storeType);
+            new EdgeUserContext().SetStore(store);
+            return store;
+        }
+
+        #endregion
+
+        #region Uploads
+
+        /// <summary>
+        /// Uploads a file into the caller's drive (contentstore routes: into the store that the
+        /// parent path's first segment names), or into a share's folder.
+        /// </summary>
+        public SimpleUploadResponse SimpleUploadFileToDrive(string uploadType, string requestId, bool forceRestart, bool verifyBlockLevelFileIntegrity, byte[] data, int shareId = 0)
+        {
+            return SimpleUpload(uploadType, requestId, forceRestart, verifyBlockLevelFileIntegrity, data, (ref string parentPath) => shareId == 0 ? GetUserStoreTarget(ref parentPath) : GetShareTarget(shareId));
+        }
+
+        /// <summary>
+        /// Uploads a file into a client's backed-up file system, or into a share's folder.
+        /// </summary>
+        public SimpleUploadResponse SimpleUploadFileToFS(string uploadType, string requestId, bool forceRestart, bool verifyBlockLevelFileIntegrity, byte[] data, int shareId = 0, int clientId = 0)
+        {
+            return SimpleUpload(uploadType, requestId, forceRestart, verifyBlockLevelFileIntegrity, data, (ref string parentPath) => shareId == 0 ? GetClientTarget(clientId) : GetShareTarget(shareId));
+        }
+
+        /// <summary>
+        /// Stores the bytes as a file at parentPath/name below the target: missing folders are
+        /// created, a file already there gets a new version. Excluded extensions and uploads past
+        /// the owner's quota are refused in the answer.
+        /// </summary>
+        public SimpleUploadResponse CommitUpload(UploadTarget target, string name, string parentPath, byte[] bytes, long modifiedTime)
+        {
+            CommServeSubclient store = target.store;
+            bool isEdgeDrive = store.storeType != CommServeSubclient.FileSystem;
+            int errorCode = 0;
+            string errorMessage = string.Empty;
+            if (!new ConfigurationController(Services).IsExtensionAllowedForUpload(Path.GetExtension(name).TrimStart('.'), ref errorCode, ref errorMessage, isEdgeDrive))
+            {
+                return new SimpleUploadResponse { errorCode = errorCode, errorMessage = errorMessage };
+            }
+            if (isEdgeDrive && GetUsedBytes(store.ownerUserId) + bytes.Length > Services.GetRequiredService<IConfiguration>().GetValue<long>("Drive:QuotaBytes"))
+            {
+                return new SimpleUploadResponse { errorCode = EdgeErrorCodeConstants.EdgeDriveErrorCodes.EdgeDriveQuotaExceeded, errorMessage = "The upload would exceed the drive's quota." };
+            }
+
+            EdgeIndexHelper indexHelper = new EdgeIndexHelper();
+            string folderPath = target.basePath;
+            string parentGuid;
+            lock (Services.GetRequiredService<IndexServerStub.IndexServer>())
+            {
+                parentGuid = indexHelper.FindLatest(store.id, EdgeIndexHelper.Filter(EdgeIndexFields.FULL_PATH, folderPath))?.documentId;
+                if (parentGuid == null)
+                {
+                    return new SimpleUploadResponse { errorCode = EdgeErrorCodeConstants.EdgeDriveErrorCodes.InvalidUploadPath, errorMessage = "The upload folder does not exist." };
+                }
+                foreach (string segment in (parentPath ?? string.Empty).Split('/', '\\').Where(s => s.Length > 0))
+                {
+                    folderPath += "\\" + segment;
+                    GResultItem folder = indexHelper.FindLatest(store.id, EdgeIndexHelper.Filter(EdgeIndexFields.FULL_PATH, folderPath));
+                    if (folder != null && EdgeIndexHelper.GetField(folder, EdgeIndexFields.IS_FOLDER) != "true")
+                    {
+                        return new SimpleUploadResponse { errorCode = EdgeErrorCodeConstants.EdgeDriveErrorCodes.ExistingItemFound, errorMessage = "A file stands where a folder of the path should be." };
+                    }
+                    parentGuid = folder != null ? folder.documentId : indexHelper.AddFolder(store, folderPath, segment, parentGuid);
+                }
+            }
+
+            string fullPath = folderPath + "\\" + name;
+            GResultItem existing = indexHelper.FindLatest(store.id, EdgeIndexHelper.Filter(EdgeIndexFields.FULL_PATH, fullPath));
+            if (existing != null && EdgeIndexHelper.GetField(existing, EdgeIndexFields.IS_FOLDER) == "true")
+            {
+                return new SimpleUploadResponse { errorCode = EdgeErrorCodeConstants.EdgeDriveErrorCodes.ExistingItemFound, errorMessage = "A folder stands at the file's path." };
+            }
+            string fileId = existing == null ? Guid.NewGuid().ToString() : existing.documentId;
+            int version = existing == null ? 1 : int.Parse(EdgeIndexHelper.GetField(existing, EdgeIndexFields.VERSION)) + 1;
+            string versionId = Guid.NewGuid().ToString();
+            Services.GetRequiredService<ContentStore>().Put(versionId, bytes);
+
+            List<CVCentralIndexItem> items = new List<CVCentralIndexItem>();
+            if (existing != null)
+            {
+                items.Add(IndexItem(new NameValueMaps { nameValues = { Field(EdgeIndexFields.FILE_ID, fileId), Field(EdgeIndexFields.IS_LATEST, "true") } }, Field(EdgeIndexFields.IS_LATEST, "false")));
+            }
+            errorCode = 0;
+            bool updated = indexHelper.UpdateIndexList(items, store.id, OperationType.Modify, ref errorCode, ref errorMessage)
+                && indexHelper.UpdateIndexList(new List<CVCentralIndexItem>
+                {
+                    IndexItem(null,
+                        Field(EdgeIndexFields.FILE_ID, fileId), Field(EdgeIndexFields.VERSION_ID, versionId), Field(EdgeIndexFields.VERSION, version.ToString()),
+                        Field(EdgeIndexFields.IS_LATEST, "true"), Field(EdgeIndexFields.FULL_PATH, fullPath), Field(EdgeIndexFields.FILE_NAME, name),
+                        Field(EdgeIndexFields.PARENT_GUID, parentGuid), Field(EdgeIndexFields.IS_FOLDER, "false"), Field(EdgeIndexFields.SIZE, bytes.Length.ToString()),
+                        Field(EdgeIndexFields.MODIFIED_TIME, modifiedTime.ToString()), Field(EdgeIndexFields.OWNER_ID, store.ownerUserId.ToString()),
+                        Field(EdgeIndexFields.CONTENT_KEY, versionId), Field(EdgeIndexFields.IS_TRASHED, "false"),
+                        Field(EdgeIndexFields.TRANS_CLIENT_ID, "0"), Field(EdgeIndexFields.BLACKLISTED, "false"))
+                }, store.id, OperationType.Add, ref errorCode, ref errorMessage);
+            if (!updated)
+            {
+                return new SimpleUploadResponse { errorCode = errorCode, errorMessage = errorMessage };
+            }
+            return new SimpleUploadResponse { fileId = fileId, versionId = versionId, version = version, path = Helper.ToApiPath(target.basePath, fullPath) };
+        }
+
+        /// <summary>
+        /// The caller's drive, or for contentstore routes the caller's store that the path's first
+        /// segment names (the segment is taken off the path).
+        /// </summary>
+        public UploadTarget GetUserStoreTarget(ref string path)
+        {
+            EdgeUserContext edgeContext = new EdgeUserContext();
+            if (!edgeContext.initEdgeDriveInfo())
+            {
+                throw new HandlerException(HttpStatusCode.Unauthorized, "Sign in to upload into the drive.");
+            }
+            CommServeSubclient store = CommServe.GetSubclient(edgeContext.subclientId);
+            if (HttpContext.Request.Path.StartsWithSegments("/contentstore", StringComparison.OrdinalIgnoreCase))
+            {
+                string[] segments = (path ?? string.Empty).Split(new[] { '/', '\\' }, 2, StringSplitOptions.RemoveEmptyEntries);
+                store = CommServe.GetUserStores(edgeContext.userId).FirstOrDefault(s => segments.Length > 0 && s.name == segments[0]);
+                if (store == null)
+                {
+                    throw new HandlerException(HttpStatusCode.NotFound, "The path does not begin with the name of one of the user's stores.");
+                }
+                edgeContext.SetStore(store);
+                path = segments.Length > 1 ? segments[1] : string.Empty;
+            }
+            return new UploadTarget { store = store, basePath = store.syncWebFolderId.ToString() };
+        }
+
+        /// <summary>
+        /// A share's folder, for a caller with edit access under the share rule (public share
+        /// routes: under the public share rule).
+        /// </summary>
+        public UploadTarget GetShareTarget(int shareId)
+        {
+            ShareInfo shareInfo;
+            int errorCode;
+            string errorMessage;
+            bool isPublicShare = HttpContext.Request.Path.Value.IndexOf("/publicshare/", StringComparison.OrdinalIgnoreCase) >= 0;
+            if (!new ShareHelper().CheckShareAccess(shareId, isPublicShare, true, out shareInfo, out errorCode, out errorMessage))
+            {
+                throw new HandlerException(errorCode == EdgeErrorCodeConstants.REST_ERROR_CODES.ITEM_NOT_FOUND ? HttpStatusCode.NotFound : HttpStatusCode.Forbidden, errorMessage);
+            }
+            CommServeSubclient store = CommServe.GetSubclient(shareInfo.subclientId);
+            new EdgeUserContext().SetStore(store);
+            return new UploadTarget { store = store, basePath = Helper.ToIndexPath(store.syncWebFolderId, shareInfo.sharePath) };
+        }
+
+        /// <summary>
+        /// A client's backed-up file system, for the client's owner or an admin.
+        /// </summary>
+        public UploadTarget GetClientTarget(int clientId)
+        {
+            CommServeClient client = CommServe.GetClient(clientId);
+            CommServeUser user = CommServe.GetUser(WebSessionInfo.UserId);
+            if (client == null)
+            {
+                throw new HandlerException(HttpStatusCode.NotFound, $"Client [{clientId}] does not exist.");
+            }
+            if (user == null || (client.ownerUserId != user.id && !user.isAdmin))
+            {
+                throw new HandlerException(HttpStatusCode.Forbidden, $"The user cannot upload into client [{clientId}].");
+            }
+            CommServeSubclient store = CommServe.GetFileSystemSubclient(clientId);
+            new EdgeUserContext().SetStore(store);
+            return new UploadTarget { store = store, basePath = store.syncWebFolderId.ToString() };
+        }
+
+        #endregion
+
+        #region Private Method(s)
+
+        private SimpleUploadResponse SimpleUpload(string uploadType, string requestId, bool forceRestart, bool verifyBlockLevelFileIntegrity, byte[] data, TargetResolver getTarget)
+        {
+            IApplicationCacheService cache = Services.GetRequiredService<IApplicationCacheService>();
+            ContentStore contentStore = Services.GetRequiredService<ContentStore>();
+            object cached = null;
+            PendingUpload pending;
+            if (string.IsNullOrEmpty(requestId))
+            {
+                string encodedName = HttpContext.Request.Headers[FileNameHeader].ToString();
+                if (string.IsNullOrEmpty(encodedName))
+                {
+                    throw new ParameterException($"The [{FileNameHeader}] header is missing.", "SimpleUpload");
+                }
+                string parentPath = Helper.DecodeBase64(HttpContext.Request.Headers[ParentFolderPathHeader].ToString());
+                pending = new PendingUpload
+                {
+                    userId = WebSessionInfo.UserId,
+                    name = Helper.DecodeBase64(encodedName),
+                    size = ReadHeader(FileSizeHeader, data.LongLength),
+                    modifiedTime = ReadHeader(FileModifiedTimeHeader, DateTimeOffset.UtcNow.ToUnixTimeSeconds())
+                };
+                pending.target = getTarget(ref parentPath);
+                pending.parentPath = parentPath;
+                VerifyChunk(verifyBlockLevelFileIntegrity, data);
+                if (string.IsNullOrEmpty(uploadType) || uploadType == FullFileUpload)
+                {
+                    return CommitUpload(pending.target, pending.name, pending.parentPath, data, pending.modifiedTime);
+                }
+                if (uploadType != ChunkedFileUpload)
+                {
+                    throw new ParameterException($"Unknown upload type [{uploadType}].", "SimpleUpload");
+                }
+                requestId = Guid.NewGuid().ToString();
+                contentStore.Put(requestId, new byte[0]);
+                cache.Set(requestId, pending, PendingUploadSeconds);
+                if (data.Length == 0)
+                {
+                    return new SimpleUploadResponse { requestId = requestId };
+                }
+            }
+            else if (!cache.TryGet(requestId, out cached) || (pending = cached as PendingUpload) == null || pending.userId != WebSessionInfo.UserId)
+            {
+                throw new HandlerException(HttpStatusCode.NotFound, $"Upload request [{requestId}] does not exist.");
+            }
+            else
+            {
+                VerifyChunk(verifyBlockLevelFileIntegrity, data);
+            }
+
+            lock (pending)
+            {
+                if (forceRestart)
+                {
+                    contentStore.Put(requestId, new byte[0]);
+                }
+                pending.received = contentStore.Append(requestId, data);
+                if (pending.received < pending.size)
+                {
+                    return new SimpleUploadResponse { requestId = requestId };
+                }
+                byte[] bytes = contentStore.Get(requestId);
+                contentStore.Delete(requestId);
+                cache.Set(requestId, null, 1);
+                return CommitUpload(pending.target, pending.name, pending.parentPath, bytes, pending.modifiedTime);
+            }
+        }
+
+        private void VerifyChunk(bool verifyBlockLevelFileIntegrity, byte[] data)
+        {
+            if (verifyBlockLevelFileIntegrity && !string.Equals(HttpContext.Request.Headers[ChunkHashHeader].ToString(), Convert.ToHexString(SHA256.HashData(data)), StringComparison.OrdinalIgnoreCase))
+            {
+                throw new HandlerException(HttpStatusCode.BadRequest, "The chunk does not match its hash.");
+            }
+        }
+
+        private long ReadHeader(string name, long defaultValue)
+        {
+            long value;
+            return long.TryParse(HttpContext.Request.Headers[name].ToString(), out value) ? value : defaultValue;
+        }
+
+        private long GetUsedBytes(int userId)
+        {
+            EdgeIndexHelper indexHelper = new EdgeIndexHelper();
+            return CommServe.GetUserStores(userId)
+                .SelectMany(s => indexHelper.Find(s.id, EdgeIndexHelper.Filter(EdgeIndexFields.IS_FOLDER, "false")))
+                .Sum(item => long.Parse(EdgeIndexHelper.GetField(item, EdgeIndexFields.SIZE)));
+        }
+
+        private static NameValueMap Field(string name, string value)
+        {
+            return new NameValueMap { name = name, value = value };
+        }
+
+        private static CVCentralIndexItem IndexItem(NameValueMaps oldProperties, params NameValueMap[] fields)
+        {
+            return new CVCentralIndexItem { oldProperties = oldProperties, customProperties = new NameValueMaps { nameValues = fields.ToList() } };
+        }
+
+        #endregion
+    }
+}
