@@ -4,4 +4,10 @@ namespace ApiMsg
     public class SetMobileInstalledAppPropReq
     {
     }
+
+    public class GenericResp
+    {
+        public int errorCode { get; set; }
+        public string errorMessage { get; set; }
+    }
 }

@@ -41,15 +41,18 @@ namespace CommServeStub
         public const string Edit = "edit";
 
         public int id { get; set; }
+        public string name { get; set; }
         public int ownerUserId { get; set; }
         public int subclientId { get; set; }
         public string path { get; set; }
+        public string shortUrl { get; set; }
         public int status { get; set; }
         public string password { get; set; }
         public long expiryTime { get; set; }
         public string publicPermission { get; set; } = View;
         public Dictionary<int, string> userPermissions { get; set; } = new Dictionary<int, string>();
         public List<int> excludedUsers { get; set; } = new List<int>();
+        public List<int> accessRequests { get; set; } = new List<int>();
     }
 
     public partial class CommServe
@@ -57,6 +60,7 @@ namespace CommServeStub
         public List<CommServeClient> clients { get; set; } = new List<CommServeClient>();
         public List<CommServeSubclient> subclients { get; set; } = new List<CommServeSubclient>();
         public List<CommServeShare> shares { get; set; } = new List<CommServeShare>();
+        public Dictionary<string, string> shortUrls { get; set; } = new Dictionary<string, string>();
 
         private int lastId = 1000;
 
@@ -142,6 +146,63 @@ namespace CommServeStub
             lock (this)
             {
                 return shares.FirstOrDefault(s => s.id == shareId);
+            }
+        }
+
+        /// <summary>
+        /// The shares that the filter picks.
+        /// </summary>
+        public List<CommServeShare> GetShares(Func<CommServeShare, bool> filter)
+        {
+            lock (this)
+            {
+                return shares.Where(filter).ToList();
+            }
+        }
+
+        /// <summary>
+        /// Adds the share under a new id.
+        /// </summary>
+        public CommServeShare AddShare(CommServeShare share)
+        {
+            lock (this)
+            {
+                share.id = NextId();
+                shares.Add(share);
+                return share;
+            }
+        }
+
+        public bool DeleteShare(int shareId)
+        {
+            lock (this)
+            {
+                return shares.RemoveAll(s => s.id == shareId) > 0;
+            }
+        }
+
+        /// <summary>
+        /// A new short form of the long URL.
+        /// </summary>
+        public string AddShortUrl(string longUrl)
+        {
+            lock (this)
+            {
+                string shortUrl = Guid.NewGuid().ToString("N").Substring(0, 10);
+                shortUrls[shortUrl] = longUrl;
+                return shortUrl;
+            }
+        }
+
+        /// <summary>
+        /// The long URL of a short one, or null.
+        /// </summary>
+        public string GetLongUrl(string shortUrl)
+        {
+            lock (this)
+            {
+                string longUrl;
+                return shortUrls.TryGetValue(shortUrl, out longUrl) ? longUrl : null;
             }
         }
     }

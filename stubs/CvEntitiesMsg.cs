@@ -17,3 +17,12 @@ namespace CvEntitiesMsg
         public string userName { get; set; }
     }
 }
+
+namespace CvEntitiesMsg
+{
+    public class SyncWebFolderEntity
+    {
+        public int syncWebFolderId { get; set; }
+        public string syncWebFolderName { get; set; }
+    }
+}

@@ -226,7 +226,7 @@ namespace GALLANIX.WebServer.Handlers.Edge
         /// </summary>
         public UploadTarget GetShareTarget(int shareId)
         {
-            ShareInfo shareInfo;
+            Helpers.ShareInfo shareInfo;
             int errorCode;
             string errorMessage;
             bool isPublicShare = HttpContext.Request.Path.Value.IndexOf("/publicshare/", StringComparison.OrdinalIgnoreCase) >= 0;
