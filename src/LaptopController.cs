@@ -63,7 +63,7 @@ namespace GALLANIX.WebServer.Controllers
             bool getWebConsole = GetConvertParameter<bool>("getWebConsole", false, "GetServers");
             // Read without the method-name argument that the other parameters pass; any value
             // other than "1" counts as no proxy.
-            string includeProxyClient = GetConvertParameter<string>("getProxyClient", string.Empty);
+            string includeProxyClient = GetConvertParameter("getProxyClient", string.Empty);
             bool withInstalledPackages = GetConvertParameter<bool>("withInstalledPackages", false, "GetServers");
 
             var request = new ApiMsg.GetServerClientRequest()

@@ -29,6 +29,9 @@ public partial class Program
         builder.Services.AddHttpContextAccessor();
         builder.Services.AddMemoryCache();
         builder.Services.AddSingleton<IApplicationCacheService, ApplicationCacheService>();
+        builder.Services.AddSingleton<ICVIDAEntityDbContext, CVIDAEntityDbContext>();
+        builder.Services.AddSingleton<ICVReportsDbContext, CVReportsDbContext>();
+        builder.Services.AddSingleton<ICVClientDbContext, CVClientDbContext>();
         builder.Services.AddControllers(options => options.Filters.Add(new CVExceptionFilter()))
             .AddNewtonsoftJson(options => options.SerializerSettings.NullValueHandling = NullValueHandling.Ignore);
 

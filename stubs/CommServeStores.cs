@@ -12,7 +12,40 @@ namespace CommServeStub
     {
         public int id { get; set; }
         public string name { get; set; }
+        public string hostName { get; set; }
         public int ownerUserId { get; set; }
+        /// <summary>Laptop, Mobile, FileSystem, FileSystemLike, SharePoint, Mailbox or Server.</summary>
+        public string clientType { get; set; }
+        public string osName { get; set; }
+        public int companyId { get; set; }
+        public string companyName { get; set; }
+        public long lastBackupTime { get; set; }
+        public bool isProxy { get; set; }
+        public List<ApiMsg.InstalledPackage> packages { get; set; } = new List<ApiMsg.InstalledPackage>();
+        public List<string> content { get; set; } = new List<string>();
+        public List<string> schedules { get; set; } = new List<string>();
+        public int activatedByUserId { get; set; }
+        public int activatedByUserGroupId { get; set; }
+    }
+
+    /// <summary>
+    /// A group of users.
+    /// </summary>
+    public class CommServeUserGroup
+    {
+        public int id { get; set; }
+        public string name { get; set; }
+        public List<int> userIds { get; set; } = new List<int>();
+    }
+
+    /// <summary>
+    /// A metrics report schedule of a commcell.
+    /// </summary>
+    public class CommServeMetricsSchedule
+    {
+        public int commcellId { get; set; }
+        public int scheduleId { get; set; }
+        public string scheduleName { get; set; }
     }
 
     /// <summary>
@@ -58,6 +91,8 @@ namespace CommServeStub
     public partial class CommServe
     {
         public List<CommServeClient> clients { get; set; } = new List<CommServeClient>();
+        public List<CommServeUserGroup> userGroups { get; set; } = new List<CommServeUserGroup>();
+        public List<CommServeMetricsSchedule> metricsSchedules { get; set; } = new List<CommServeMetricsSchedule>();
         public List<CommServeSubclient> subclients { get; set; } = new List<CommServeSubclient>();
         public List<CommServeShare> shares { get; set; } = new List<CommServeShare>();
         public Dictionary<string, string> shortUrls { get; set; } = new Dictionary<string, string>();
@@ -80,6 +115,38 @@ namespace CommServeStub
             lock (this)
             {
                 return clients.FirstOrDefault(c => c.id == clientId);
+            }
+        }
+
+        /// <summary>
+        /// The clients that the filter picks.
+        /// </summary>
+        public List<CommServeClient> GetClients(Func<CommServeClient, bool> filter)
+        {
+            lock (this)
+            {
+                return clients.Where(filter).ToList();
+            }
+        }
+
+        public CommServeUserGroup GetUserGroup(int userGroupId)
+        {
+            lock (this)
+            {
+                return userGroups.FirstOrDefault(g => g.id == userGroupId);
+            }
+        }
+
+        /// <summary>
+        /// Removes the commcell's metrics report schedules; answers those removed.
+        /// </summary>
+        public List<CommServeMetricsSchedule> RemoveMetricsSchedules(int commcellId)
+        {
+            lock (this)
+            {
+                List<CommServeMetricsSchedule> removed = metricsSchedules.Where(s => s.commcellId == commcellId).ToList();
+                metricsSchedules.RemoveAll(s => s.commcellId == commcellId);
+                return removed;
             }
         }
 

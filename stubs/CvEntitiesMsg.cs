@@ -26,3 +26,30 @@ namespace CvEntitiesMsg
         public string syncWebFolderName { get; set; }
     }
 }
+
+namespace CvEntitiesMsg
+{
+    public class ClientEntity
+    {
+        public int clientId { get; set; }
+        public string clientName { get; set; }
+        public string hostName { get; set; }
+    }
+
+    public class LocaleEntity
+    {
+        public int localeId { get; set; }
+    }
+
+    public class ProviderEntity
+    {
+        public int providerId { get; set; }
+        public string providerName { get; set; }
+    }
+
+    public class UserGroupEntity
+    {
+        public int userGroupId { get; set; }
+        public string userGroupName { get; set; }
+    }
+}

@@ -9,6 +9,7 @@ namespace DM2ContentIndexingMsg { internal static class NamespaceMarker { } }
 namespace CVEdgeMsgStandard { internal static class NamespaceMarker { } }
 namespace CVWebConstsStrandard { internal static class NamespaceMarker { } }
 namespace CVAppsProvider { internal static class NamespaceMarker { } }
+namespace CVAppsProvider.Packages { internal static class NamespaceMarker { } }
 namespace CVEntitiesMsg { internal static class NamespaceMarker { } }
 namespace CVDrPackageCppSharp { internal static class NamespaceMarker { } }
 namespace CVWUSNotifier { internal static class NamespaceMarker { } }
