@@ -1,6 +1,8 @@
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace GALLANIX.WebServer.Tests
@@ -16,10 +18,13 @@ namespace GALLANIX.WebServer.Tests
         }
 
         [Fact]
-        public async Task SignIn_KnownTokenAndAnonymousPass_UnknownTokenIs401()
+        public async Task SignIn_TokenReachesControllerAsUser_AnonymousPasses_UnknownTokenIs401()
         {
-            Assert.Equal(HttpStatusCode.OK, (await server.Client(ServerFixture.Alice).PutAsync("/Mobile/User/Notifications", null)).StatusCode);
-            Assert.Equal(HttpStatusCode.OK, (await server.Client(null).PutAsync("/Mobile/User/Notifications", null)).StatusCode);
+            JToken alicesDevices = await ServerFixture.Read(await server.Client(ServerFixture.Alice).GetAsync("/Device"));
+            JToken anonymousDevices = await ServerFixture.Read(await server.Client(null).GetAsync("/Device"));
+
+            Assert.Equal("alice", (string)alicesDevices["laptopClients"].Single()["owner"]["userName"]);
+            Assert.Empty(anonymousDevices["laptopClients"]);
             Assert.Equal(HttpStatusCode.Unauthorized, (await server.Client("no-such-token").PutAsync("/Mobile/User/Notifications", null)).StatusCode);
         }
 

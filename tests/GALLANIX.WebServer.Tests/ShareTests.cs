@@ -59,7 +59,12 @@ namespace GALLANIX.WebServer.Tests
 
             await alice.PutAsync($"/ShareFolder/{shareId}", ServerFixture.Json(new { shareInfo = new { users = new[] { new { user = new { userId = 3 }, permission = "edit" } } } }));
             JToken detail = await ServerFixture.Read(await bob.GetAsync($"/ShareFolder?shareId={shareId}&propertyLevel=listPropTypeAll"));
+            JToken byName = await ServerFixture.Read(await bob.GetAsync($"/ShareFolder/lifecycle?shareFolderId={shareId}"));
             Assert.Equal("edit", (string)detail["shares"][0]["users"][0]["permission"]);
+            Assert.Null(byName["shares"][0]["users"]);
+
+            await bob.PostAsync($"/ShareFolder/{shareId}/ReShare", ServerFixture.Json(new { users = new[] { new { user = new { userName = "admin" }, permission = "view" } } }));
+            Assert.Contains(shareId, await ListedShareIds(server.Client(ServerFixture.Admin)));
 
             await bob.PutAsync($"/ShareFolder/{shareId}/ExcludeUsers", ServerFixture.Json(new { users = new[] { new { userId = 3 } } }));
             Assert.DoesNotContain(shareId, await ListedShareIds(bob));
