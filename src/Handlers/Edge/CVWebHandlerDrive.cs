@@ -140,6 +140,7 @@ namespace GALLANIX.WebServer.Handlers.Edge
             EdgeIndexHelper indexHelper = new EdgeIndexHelper();
             string folderPath = target.basePath;
             string parentGuid;
+            // One commit at a time, so that folders and versions are not made twice.
             lock (Services.GetRequiredService<IndexServerStub.IndexServer>())
             {
                 parentGuid = indexHelper.FindLatest(store.id, EdgeIndexHelper.Filter(EdgeIndexFields.FULL_PATH, folderPath))?.documentId;
@@ -157,41 +158,41 @@ namespace GALLANIX.WebServer.Handlers.Edge
                     }
                     parentGuid = folder != null ? folder.documentId : indexHelper.AddFolder(store, folderPath, segment, parentGuid);
                 }
-            }
 
-            string fullPath = folderPath + "\\" + name;
-            GResultItem existing = indexHelper.FindLatest(store.id, EdgeIndexHelper.Filter(EdgeIndexFields.FULL_PATH, fullPath));
-            if (existing != null && EdgeIndexHelper.GetField(existing, EdgeIndexFields.IS_FOLDER) == "true")
-            {
-                return new SimpleUploadResponse { errorCode = EdgeErrorCodeConstants.EdgeDriveErrorCodes.ExistingItemFound, errorMessage = "A folder stands at the file's path." };
-            }
-            string fileId = existing == null ? Guid.NewGuid().ToString() : existing.documentId;
-            int version = existing == null ? 1 : int.Parse(EdgeIndexHelper.GetField(existing, EdgeIndexFields.VERSION)) + 1;
-            string versionId = Guid.NewGuid().ToString();
-            Services.GetRequiredService<ContentStore>().Put(versionId, bytes);
-
-            List<CVCentralIndexItem> items = new List<CVCentralIndexItem>();
-            if (existing != null)
-            {
-                items.Add(IndexItem(new NameValueMaps { nameValues = { Field(EdgeIndexFields.FILE_ID, fileId), Field(EdgeIndexFields.IS_LATEST, "true") } }, Field(EdgeIndexFields.IS_LATEST, "false")));
-            }
-            errorCode = 0;
-            bool updated = indexHelper.UpdateIndexList(items, store.id, OperationType.Modify, ref errorCode, ref errorMessage)
-                && indexHelper.UpdateIndexList(new List<CVCentralIndexItem>
+                string fullPath = folderPath + "\\" + name;
+                GResultItem existing = indexHelper.FindLatest(store.id, EdgeIndexHelper.Filter(EdgeIndexFields.FULL_PATH, fullPath));
+                if (existing != null && EdgeIndexHelper.GetField(existing, EdgeIndexFields.IS_FOLDER) == "true")
                 {
-                    IndexItem(null,
-                        Field(EdgeIndexFields.FILE_ID, fileId), Field(EdgeIndexFields.VERSION_ID, versionId), Field(EdgeIndexFields.VERSION, version.ToString()),
-                        Field(EdgeIndexFields.IS_LATEST, "true"), Field(EdgeIndexFields.FULL_PATH, fullPath), Field(EdgeIndexFields.FILE_NAME, name),
-                        Field(EdgeIndexFields.PARENT_GUID, parentGuid), Field(EdgeIndexFields.IS_FOLDER, "false"), Field(EdgeIndexFields.SIZE, bytes.Length.ToString()),
-                        Field(EdgeIndexFields.MODIFIED_TIME, modifiedTime.ToString()), Field(EdgeIndexFields.OWNER_ID, store.ownerUserId.ToString()),
-                        Field(EdgeIndexFields.CONTENT_KEY, versionId), Field(EdgeIndexFields.IS_TRASHED, "false"),
-                        Field(EdgeIndexFields.TRANS_CLIENT_ID, "0"), Field(EdgeIndexFields.BLACKLISTED, "false"))
-                }, store.id, OperationType.Add, ref errorCode, ref errorMessage);
-            if (!updated)
-            {
-                return new SimpleUploadResponse { errorCode = errorCode, errorMessage = errorMessage };
+                    return new SimpleUploadResponse { errorCode = EdgeErrorCodeConstants.EdgeDriveErrorCodes.ExistingItemFound, errorMessage = "A folder stands at the file's path." };
+                }
+                string fileId = existing == null ? Guid.NewGuid().ToString() : existing.documentId;
+                int version = existing == null ? 1 : int.Parse(EdgeIndexHelper.GetField(existing, EdgeIndexFields.VERSION)) + 1;
+                string versionId = Guid.NewGuid().ToString();
+                Services.GetRequiredService<ContentStore>().Put(versionId, bytes);
+
+                List<CVCentralIndexItem> items = new List<CVCentralIndexItem>();
+                if (existing != null)
+                {
+                    items.Add(IndexItem(new NameValueMaps { nameValues = { Field(EdgeIndexFields.FILE_ID, fileId), Field(EdgeIndexFields.IS_LATEST, "true") } }, Field(EdgeIndexFields.IS_LATEST, "false")));
+                }
+                errorCode = 0;
+                bool updated = indexHelper.UpdateIndexList(items, store.id, OperationType.Modify, ref errorCode, ref errorMessage)
+                    && indexHelper.UpdateIndexList(new List<CVCentralIndexItem>
+                    {
+                        IndexItem(null,
+                            Field(EdgeIndexFields.FILE_ID, fileId), Field(EdgeIndexFields.VERSION_ID, versionId), Field(EdgeIndexFields.VERSION, version.ToString()),
+                            Field(EdgeIndexFields.IS_LATEST, "true"), Field(EdgeIndexFields.FULL_PATH, fullPath), Field(EdgeIndexFields.FILE_NAME, name),
+                            Field(EdgeIndexFields.PARENT_GUID, parentGuid), Field(EdgeIndexFields.IS_FOLDER, "false"), Field(EdgeIndexFields.SIZE, bytes.Length.ToString()),
+                            Field(EdgeIndexFields.MODIFIED_TIME, modifiedTime.ToString()), Field(EdgeIndexFields.OWNER_ID, store.ownerUserId.ToString()),
+                            Field(EdgeIndexFields.CONTENT_KEY, versionId), Field(EdgeIndexFields.IS_TRASHED, "false"),
+                            Field(EdgeIndexFields.TRANS_CLIENT_ID, "0"), Field(EdgeIndexFields.BLACKLISTED, "false"))
+                    }, store.id, OperationType.Add, ref errorCode, ref errorMessage);
+                if (!updated)
+                {
+                    return new SimpleUploadResponse { errorCode = errorCode, errorMessage = errorMessage };
+                }
+                return new SimpleUploadResponse { fileId = fileId, versionId = versionId, version = version, path = Helper.ToApiPath(target.basePath, fullPath) };
             }
-            return new SimpleUploadResponse { fileId = fileId, versionId = versionId, version = version, path = Helper.ToApiPath(target.basePath, fullPath) };
         }
 
         /// <summary>
