@@ -75,12 +75,19 @@ namespace GALLANIX.WebServer.Handlers.Edge
             public string parentPath;
             public long size;
             public long modifiedTime;
-            public long received;
         }
 
         #endregion
 
         #region Stores
+
+        /// <summary>
+        /// True on contentstore routes, which reach all the user's stores rather than the drive.
+        /// </summary>
+        public bool IsContentStoreRequest
+        {
+            get { return HttpContext.Request.Path.StartsWithSegments("/contentstore", StringComparison.OrdinalIgnoreCase); }
+        }
 
         /// <summary>
         /// The signed-in user's content store of the given type, created when it does not exist.
@@ -92,7 +99,7 @@ namespace GALLANIX.WebServer.Handlers.Edge
                 throw new HandlerException(HttpStatusCode.Unauthorized, "Sign in to reach the content stores.");
             }
             CommServeSubclient store = CommServe.FindOrCreateUserStore(WebSessionInfo.UserId, CommServeSubclient.ContentStore, storeType);
-            new EdgeUserContext().SetStore(store);
+            new EdgeIndexHelper().EnsureRootFolder(store);
             return store;
         }
 
@@ -207,7 +214,7 @@ namespace GALLANIX.WebServer.Handlers.Edge
                 throw new HandlerException(HttpStatusCode.Unauthorized, "Sign in to upload into the drive.");
             }
             CommServeSubclient store = CommServe.GetSubclient(edgeContext.subclientId);
-            if (HttpContext.Request.Path.StartsWithSegments("/contentstore", StringComparison.OrdinalIgnoreCase))
+            if (IsContentStoreRequest)
             {
                 string[] segments = (path ?? string.Empty).Split(new[] { '/', '\\' }, 2, StringSplitOptions.RemoveEmptyEntries);
                 store = CommServe.GetUserStores(edgeContext.userId).FirstOrDefault(s => segments.Length > 0 && s.name == segments[0]);
@@ -236,7 +243,7 @@ namespace GALLANIX.WebServer.Handlers.Edge
                 throw new HandlerException(errorCode == EdgeErrorCodeConstants.REST_ERROR_CODES.ITEM_NOT_FOUND ? HttpStatusCode.NotFound : HttpStatusCode.Forbidden, errorMessage);
             }
             CommServeSubclient store = CommServe.GetSubclient(shareInfo.subclientId);
-            new EdgeUserContext().SetStore(store);
+            new EdgeIndexHelper().EnsureRootFolder(store);
             return new UploadTarget { store = store, basePath = Helper.ToIndexPath(store.syncWebFolderId, shareInfo.sharePath) };
         }
 
@@ -256,7 +263,7 @@ namespace GALLANIX.WebServer.Handlers.Edge
                 throw new HandlerException(HttpStatusCode.Forbidden, $"The user cannot upload into client [{clientId}].");
             }
             CommServeSubclient store = CommServe.GetFileSystemSubclient(clientId);
-            new EdgeUserContext().SetStore(store);
+            new EdgeIndexHelper().EnsureRootFolder(store);
             return new UploadTarget { store = store, basePath = store.syncWebFolderId.ToString() };
         }
 
@@ -319,8 +326,7 @@ namespace GALLANIX.WebServer.Handlers.Edge
                 {
                     contentStore.Put(requestId, new byte[0]);
                 }
-                pending.received = contentStore.Append(requestId, data);
-                if (pending.received < pending.size)
+                if (contentStore.Append(requestId, data) < pending.size)
                 {
                     return new SimpleUploadResponse { requestId = requestId };
                 }

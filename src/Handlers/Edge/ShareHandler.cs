@@ -88,8 +88,9 @@ namespace GALLANIX.WebServer.Handlers.Edge
         public CreateShareFolderResp ShareFileOnDrive(ShareInfo shareInfo, string fileId, string shareName)
         {
             string path = null;
-            UploadTarget target = new CVWebHandlerDrive().GetUserStoreTarget(ref path);
-            IEnumerable<CommServeSubclient> stores = HttpContext.Request.Path.StartsWithSegments("/contentstore", StringComparison.OrdinalIgnoreCase)
+            CVWebHandlerDrive driveHandler = new CVWebHandlerDrive();
+            UploadTarget target = driveHandler.GetUserStoreTarget(ref path);
+            IEnumerable<CommServeSubclient> stores = driveHandler.IsContentStoreRequest
                 ? CommServe.GetUserStores(target.store.ownerUserId) : new[] { target.store };
             foreach (CommServeSubclient store in stores)
             {

@@ -22,26 +22,32 @@ namespace GALLANIX.WebServer.Handlers.Edge.Helpers
         /// </summary>
         public GResultItem GetItemFromEdgeDrive(string fileId, string path, EdgeUserContext edgeContext, ref int httpStatusCode, ref string message, UserEntity shareOwner, string webPath, string versionId, EdgeSearchOptions searchOptions)
         {
-            if (edgeContext.subclientId == 0 && !edgeContext.initEdgeDriveInfo())
+            if (edgeContext.subclientId == 0)
             {
-                httpStatusCode = 401;
-                message = "The drive of an anonymous user cannot be reached.";
-                return null;
+                if (!edgeContext.initEdgeDriveInfo())
+                {
+                    httpStatusCode = 401;
+                    message = "The drive of an anonymous user cannot be reached.";
+                    return null;
+                }
             }
-            CommServeSubclient store = CommServe.GetSubclient(edgeContext.subclientId);
-            if (store == null)
+            else
             {
-                httpStatusCode = 404;
-                message = "The store does not exist.";
-                return null;
+                CommServeSubclient store = CommServe.GetSubclient(edgeContext.subclientId);
+                if (store == null)
+                {
+                    httpStatusCode = 404;
+                    message = "The store does not exist.";
+                    return null;
+                }
+                edgeContext.SetStore(store);
             }
-            edgeContext.SetStore(store);
 
             EdgeIndexHelper indexHelper = new EdgeIndexHelper();
             CVSearchGroup itemFilter = string.IsNullOrEmpty(fileId) ? EdgeIndexHelper.Filter(EdgeIndexFields.FULL_PATH, path) : EdgeIndexHelper.Filter(EdgeIndexFields.FILE_ID, fileId);
             GResultItem item = string.IsNullOrEmpty(versionId)
-                ? indexHelper.FindLatest(store.id, itemFilter)
-                : indexHelper.Find(store.id, itemFilter, EdgeIndexHelper.Filter(EdgeIndexFields.VERSION_ID, versionId)).FirstOrDefault();
+                ? indexHelper.FindLatest(edgeContext.subclientId, itemFilter)
+                : indexHelper.Find(edgeContext.subclientId, itemFilter, EdgeIndexHelper.Filter(EdgeIndexFields.VERSION_ID, versionId)).FirstOrDefault();
             if (item != null && shareOwner != null && item.filePath != webPath && !item.filePath.StartsWith(webPath + "\\"))
             {
                 item = null;
