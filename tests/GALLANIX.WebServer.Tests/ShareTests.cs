@@ -111,11 +111,13 @@ namespace GALLANIX.WebServer.Tests
             JToken byId = await ServerFixture.Read(await alice.PostAsync($"/drive/file/{file["fileId"]}/action/share", ServerFixture.Json(new { })));
             JToken byPath = await ServerFixture.Read(await alice.PostAsync("/drive/action/share", ServerFixture.Json(new { browseInfo = new { path = "/single/single.txt" } })));
             JToken longUrl = await ServerFixture.Read(await alice.GetAsync($"/CommServ/LongUrl/{byId["shareInfo"]["shortUrl"]}"));
+            HttpResponseMessage onContentStore = await alice.PostAsync($"/contentstore/file/{file["fileId"]}/action/share", ServerFixture.Json(new { }));
 
             Assert.Equal("/single/single.txt", (string)byId["shareInfo"]["browseInfo"]["path"]);
             Assert.Equal("single.txt", (string)byPath["shareInfo"]["shareFolder"]["syncWebFolderName"]);
             Assert.Equal((string)byId["shareInfo"]["shareLink"], (string)longUrl["longUrl"]);
             Assert.EndsWith("/share/" + byId["shareInfo"]["shareFolder"]["syncWebFolderId"], (string)longUrl["longUrl"]);
+            Assert.Equal("/single/single.txt", (string)(await ServerFixture.Read(onContentStore))["shareInfo"]["browseInfo"]["path"]);
         }
 
         [Fact]

@@ -87,11 +87,13 @@ namespace GALLANIX.WebServer.Handlers.Edge
         /// </summary>
         public CreateShareFolderResp ShareFileOnDrive(ShareInfo shareInfo, string fileId, string shareName)
         {
-            string path = null;
-            CVWebHandlerDrive driveHandler = new CVWebHandlerDrive();
-            UploadTarget target = driveHandler.GetUserStoreTarget(ref path);
-            IEnumerable<CommServeSubclient> stores = driveHandler.IsContentStoreRequest
-                ? CommServe.GetUserStores(target.store.ownerUserId) : new[] { target.store };
+            EdgeUserContext edgeContext = new EdgeUserContext();
+            if (!edgeContext.initEdgeDriveInfo())
+            {
+                throw new HandlerException(HttpStatusCode.Unauthorized, "Sign in to share an item.");
+            }
+            IEnumerable<CommServeSubclient> stores = new CVWebHandlerDrive().IsContentStoreRequest
+                ? CommServe.GetUserStores(edgeContext.userId) : new[] { CommServe.GetSubclient(edgeContext.subclientId) };
             foreach (CommServeSubclient store in stores)
             {
                 GResultItem item = new EdgeIndexHelper().FindLatest(store.id, EdgeIndexHelper.Filter(EdgeIndexFields.FILE_ID, fileId));
