@@ -7,6 +7,7 @@ using GALLANIX.WebServer.Middleware;
 using GALLANIX.WebServer.Services;
 using IndexServerStub;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Mvc.ModelBinding;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;
 
@@ -32,7 +33,14 @@ public partial class Program
         builder.Services.AddSingleton<ICVIDAEntityDbContext, CVIDAEntityDbContext>();
         builder.Services.AddSingleton<ICVReportsDbContext, CVReportsDbContext>();
         builder.Services.AddSingleton<ICVClientDbContext, CVClientDbContext>();
-        builder.Services.AddControllers(options => options.Filters.Add(new CVExceptionFilter()))
+        builder.Services.AddControllers(options =>
+            {
+                options.Filters.Add(new CVExceptionFilter());
+                // Nothing binds from a form; a form provider would read up an upload's bytes.
+                options.ValueProviderFactories.RemoveType<FormValueProviderFactory>();
+                options.ValueProviderFactories.RemoveType<JQueryFormValueProviderFactory>();
+                options.ValueProviderFactories.RemoveType<FormFileValueProviderFactory>();
+            })
             .AddNewtonsoftJson(options => options.SerializerSettings.NullValueHandling = NullValueHandling.Ignore);
 
         WebApplication app = builder.Build();

@@ -4,8 +4,10 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text;
 using System.Threading.Tasks;
+using ContentStoreStub;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -55,11 +57,13 @@ namespace GALLANIX.WebServer.Tests
         }
 
         /// <summary>
-        /// Sends a simple upload: the file's name and parent path in base64 headers, the bytes as the body.
+        /// Sends a simple upload: the file's name and parent path in base64 headers, the bytes as the
+        /// body with the form content type, as curl's --data-binary sends them.
         /// </summary>
         public static async Task<JToken> Upload(HttpClient client, string route, string name, string parentPath, byte[] bytes, params (string, string)[] headers)
         {
             HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, route) { Content = new ByteArrayContent(bytes) };
+            request.Content.Headers.ContentType = new MediaTypeHeaderValue("application/x-www-form-urlencoded");
             if (name != null)
             {
                 request.Headers.Add("FileName", Convert.ToBase64String(Encoding.UTF8.GetBytes(name)));
@@ -72,6 +76,14 @@ namespace GALLANIX.WebServer.Tests
             HttpResponseMessage response = await client.SendAsync(request);
             JToken body = await Read(response);
             return response.IsSuccessStatusCode ? body : new JObject { ["status"] = (int)response.StatusCode, ["body"] = body };
+        }
+
+        /// <summary>
+        /// The bytes that the program's content store holds for the version.
+        /// </summary>
+        public string StoredText(JToken uploaded)
+        {
+            return Encoding.UTF8.GetString(Services.GetRequiredService<ContentStore>().Get((string)uploaded["versionId"]));
         }
 
         public static StringContent Json(object body)

@@ -145,6 +145,7 @@ namespace GALLANIX.WebServer.Tests
             JToken descriptorBody = await ServerFixture.Read(await bob.PostAsync("/drive/share/file", new ByteArrayContent(Encoding.UTF8.GetBytes($"{{\"shareId\":{editShare},\"name\":\"upload.txt\",\"path\":\"/sub\"}}\nd"))));
 
             Assert.Equal((string)byBob["fileId"], (string)byAlice["fileId"]);
+            Assert.Equal("b", server.StoredText(byBob));
             Assert.Equal(2, (int)byAlice["version"]);
             Assert.Equal(3, (int)descriptorBody["version"]);
             Assert.Equal(403, (int)(await UploadInto(bob, $"/drive/share/{viewShare}/file/action/upload"))["status"]);

@@ -61,6 +61,7 @@ namespace GALLANIX.WebServer.Tests
             JToken result = await ServerFixture.Upload(server.Client(ServerFixture.Alice), "/client/11/file/action/upload", "backup.txt", "/home", Bytes("data"));
 
             Assert.Equal("/home/backup.txt", (string)result["path"]);
+            Assert.Equal("data", server.StoredText(result));
             Assert.Equal(403, (int)(await ServerFixture.Upload(server.Client(ServerFixture.Bob), "/client/11/file/action/upload", "backup.txt", "/home", Bytes("data")))["status"]);
         }
 
