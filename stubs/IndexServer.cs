@@ -69,7 +69,7 @@ namespace IndexServerStub
             foreach (SortParam sort in info.sortParams)
             {
                 Func<Dictionary<string, List<string>>, string> key = d => First(d, sort.sortField);
-                sorted = sort.ascending ? sorted.ThenBy(key, StringComparer.OrdinalIgnoreCase) : sorted.ThenByDescending(key, StringComparer.OrdinalIgnoreCase);
+                sorted = sort.ascending ? sorted.ThenBy(key, ValueComparer) : sorted.ThenByDescending(key, ValueComparer);
             }
             IEnumerable<Dictionary<string, List<string>>> page = sorted.Skip(Math.Max(info.resultOffset, 0));
             if (info.pageSize > 0)
@@ -97,6 +97,12 @@ namespace IndexServerStub
             }
             return response;
         }
+
+        /// <summary>
+        /// Compares two values as numbers when both are numbers, else as text.
+        /// </summary>
+        private static readonly Comparer<string> ValueComparer = Comparer<string>.Create((a, b) =>
+            double.TryParse(a, out double x) && double.TryParse(b, out double y) ? x.CompareTo(y) : StringComparer.OrdinalIgnoreCase.Compare(a, b));
 
         private static bool Passes(Dictionary<string, List<string>> document, CVSearchFilter filter)
         {

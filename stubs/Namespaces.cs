@@ -16,5 +16,7 @@ namespace CVWUSNotifier { internal static class NamespaceMarker { } }
 namespace CVWebBusinessHelper { internal static class NamespaceMarker { } }
 namespace CVIMWSDataContractStandard { internal static class NamespaceMarker { } }
 namespace CVCryptoMgrCppSharp { internal static class NamespaceMarker { } }
+namespace DM2ContentCommon { internal static class NamespaceMarker { } }
+namespace IMWSDataContract { internal static class NamespaceMarker { } }
 namespace Syncfusion.Collections { internal static class NamespaceMarker { } }
 namespace Syncfusion.FileIO { internal static class NamespaceMarker { } }

@@ -184,7 +184,7 @@ namespace GALLANIX.WebServer.Tests
             await alice.PutAsync($"/ShareFolder/{shareId}", ServerFixture.Json(new { shareInfo = new { status = Public | PublicNoLogin } }));
             JToken anonymousAllowed = await UploadInto(anonymous, $"/drive/publicshare/{shareId}/file/action/upload");
 
-            Assert.Equal(403, (int)anonymousRefused["status"]);
+            Assert.Equal(401, (int)anonymousRefused["status"]);
             Assert.Equal(1, (int)signedIn["version"]);
             Assert.Equal(2, (int)anonymousAllowed["version"]);
         }

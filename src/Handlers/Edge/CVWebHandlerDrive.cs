@@ -7,6 +7,7 @@ using System.Security.Cryptography;
 using AppMsg;
 using CommonMsg;
 using CommServeStub;
+using CvEntitiesMsg;
 using ContentStoreStub;
 using DM2ContentIndexingMsg;
 using GALLANIX.WebServer.Controllers;
@@ -40,6 +41,34 @@ namespace GALLANIX.WebServer.Handlers.Edge
     {
         public CommServeSubclient store { get; set; }
         public string basePath { get; set; }
+    }
+
+    /// <summary>
+    /// Where the item lookup looks: the caller's stores (the drive, or on contentstore routes the
+    /// caller's content stores), a share's folder, or a client's backed-up file system.
+    /// </summary>
+    public enum ItemScope
+    {
+        UserStores,
+        Share,
+        Client
+    }
+
+    /// <summary>
+    /// An item that the item lookup found, with the store and base path of its scope.
+    /// </summary>
+    public class EdgeItem
+    {
+        public UploadTarget target { get; set; }
+        public GResultItem item { get; set; }
+
+        /// <summary>
+        /// The item's API path, relative to its scope's base path.
+        /// </summary>
+        public string ApiPath
+        {
+            get { return Helper.ToApiPath(target.basePath, item.filePath); }
+        }
     }
 
     /// <summary>
@@ -101,6 +130,65 @@ namespace GALLANIX.WebServer.Handlers.Edge
             CommServeSubclient store = CommServe.FindOrCreateUserStore(WebSessionInfo.UserId, CommServeSubclient.ContentStore, storeType);
             new EdgeIndexHelper().EnsureRootFolder(store);
             return store;
+        }
+
+        #endregion
+
+        #region Item lookup
+
+        /// <summary>
+        /// The item lookup that the drive's routes go through: finds the item by fileId, else by
+        /// versionId, else by API path (empty: the scope's root) in the scope. scopeId names the
+        /// share, the client's file system subclient, or on contentstore routes one of the caller's
+        /// stores (empty or 0: any of them; by path the path's first segment names the store).
+        /// Trashed items are not found, and the item must lie at or under the scope's base path.
+        /// </summary>
+        public EdgeItem FindItem(ItemScope scope, string scopeId, string fileId, string path, string versionId, bool needsEdit = false)
+        {
+            int id;
+            int.TryParse(scopeId, out id);
+            bool byPath = string.IsNullOrEmpty(fileId) && string.IsNullOrEmpty(versionId);
+            List<UploadTarget> targets = new List<UploadTarget>();
+            if (scope == ItemScope.Share)
+            {
+                targets.Add(GetShareTarget(id, needsEdit));
+            }
+            else if (scope == ItemScope.Client)
+            {
+                CommServeSubclient fileSystem = CommServe.GetSubclient(id);
+                if (fileSystem == null || fileSystem.storeType != CommServeSubclient.FileSystem)
+                {
+                    throw new HandlerException(HttpStatusCode.NotFound, $"File system [{scopeId}] does not exist.");
+                }
+                targets.Add(GetClientTarget(fileSystem.clientId));
+            }
+            else if (IsContentStoreRequest && !byPath)
+            {
+                if (WebSessionInfo.UserId <= 0)
+                {
+                    throw new HandlerException(HttpStatusCode.Unauthorized, "Sign in to reach the content stores.");
+                }
+                targets.AddRange(CommServe.GetUserStores(WebSessionInfo.UserId).Where(s => id == 0 || s.id == id)
+                    .Select(s => new UploadTarget { store = s, basePath = s.syncWebFolderId.ToString() }));
+            }
+            else
+            {
+                targets.Add(GetUserStoreTarget(ref path));
+            }
+
+            Helper helper = new Helper();
+            foreach (UploadTarget target in targets)
+            {
+                int httpStatusCode;
+                string message;
+                GResultItem item = helper.GetItemFromEdgeDrive(fileId, byPath ? Helper.ToIndexPath(target.basePath, path) : null, new EdgeUserContext { subclientId = target.store.id },
+                    out httpStatusCode, out message, new UserEntity { userId = target.store.ownerUserId }, target.basePath, versionId);
+                if (item != null)
+                {
+                    return new EdgeItem { target = target, item = item };
+                }
+            }
+            throw new HandlerException(HttpStatusCode.NotFound, "The item does not exist.");
         }
 
         #endregion
@@ -229,18 +317,21 @@ namespace GALLANIX.WebServer.Handlers.Edge
         }
 
         /// <summary>
-        /// A share's folder, for a caller with edit access under the share rule (public share
-        /// routes: under the public share rule).
+        /// A share's folder, for a caller with edit (or view) access under the share rule (public
+        /// share routes: under the public share rule). An anonymous caller where the share needs a
+        /// user is refused with 401.
         /// </summary>
-        public UploadTarget GetShareTarget(int shareId)
+        public UploadTarget GetShareTarget(int shareId, bool needsEdit = true)
         {
             Helpers.ShareInfo shareInfo;
             int errorCode;
             string errorMessage;
             bool isPublicShare = HttpContext.Request.Path.Value.IndexOf("/publicshare/", StringComparison.OrdinalIgnoreCase) >= 0;
-            if (!new ShareHelper().CheckShareAccess(shareId, isPublicShare, true, out shareInfo, out errorCode, out errorMessage))
+            if (!new ShareHelper().CheckShareAccess(shareId, isPublicShare, needsEdit, out shareInfo, out errorCode, out errorMessage))
             {
-                throw new HandlerException(errorCode == EdgeErrorCodeConstants.REST_ERROR_CODES.ITEM_NOT_FOUND ? HttpStatusCode.NotFound : HttpStatusCode.Forbidden, errorMessage);
+                bool needsUser = WebSessionInfo.UserId <= 0 && (!isPublicShare || (shareInfo.status & (int)ShareStatus.allowPublicAccessNoLogin) == 0);
+                throw new HandlerException(errorCode == EdgeErrorCodeConstants.REST_ERROR_CODES.ITEM_NOT_FOUND ? HttpStatusCode.NotFound
+                    : needsUser ? HttpStatusCode.Unauthorized : HttpStatusCode.Forbidden, errorMessage);
             }
             CommServeSubclient store = CommServe.GetSubclient(shareInfo.subclientId);
             new EdgeIndexHelper().EnsureRootFolder(store);
@@ -258,9 +349,13 @@ namespace GALLANIX.WebServer.Handlers.Edge
             {
                 throw new HandlerException(HttpStatusCode.NotFound, $"Client [{clientId}] does not exist.");
             }
-            if (user == null || (client.ownerUserId != user.id && !user.isAdmin))
+            if (user == null)
             {
-                throw new HandlerException(HttpStatusCode.Forbidden, $"The user cannot upload into client [{clientId}].");
+                throw new HandlerException(HttpStatusCode.Unauthorized, "Sign in to reach a client's file system.");
+            }
+            if (client.ownerUserId != user.id && !user.isAdmin)
+            {
+                throw new HandlerException(HttpStatusCode.Forbidden, $"The user cannot reach client [{clientId}].");
             }
             CommServeSubclient store = CommServe.GetFileSystemSubclient(clientId);
             new EdgeIndexHelper().EnsureRootFolder(store);

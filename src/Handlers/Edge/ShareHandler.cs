@@ -87,22 +87,8 @@ namespace GALLANIX.WebServer.Handlers.Edge
         /// </summary>
         public CreateShareFolderResp ShareFileOnDrive(ShareInfo shareInfo, string fileId, string shareName)
         {
-            EdgeUserContext edgeContext = new EdgeUserContext();
-            if (!edgeContext.initEdgeDriveInfo())
-            {
-                throw new HandlerException(HttpStatusCode.Unauthorized, "Sign in to share an item.");
-            }
-            IEnumerable<CommServeSubclient> stores = new CVWebHandlerDrive().IsContentStoreRequest
-                ? CommServe.GetUserStores(edgeContext.userId) : new[] { CommServe.GetSubclient(edgeContext.subclientId) };
-            foreach (CommServeSubclient store in stores)
-            {
-                GResultItem item = new EdgeIndexHelper().FindLatest(store.id, EdgeIndexHelper.Filter(EdgeIndexFields.FILE_ID, fileId));
-                if (item != null)
-                {
-                    return Share(store, item, shareInfo, shareName);
-                }
-            }
-            throw new HandlerException(HttpStatusCode.NotFound, $"Item [{fileId}] does not exist.");
+            EdgeItem found = new CVWebHandlerDrive().FindItem(ItemScope.UserStores, null, fileId, null, null);
+            return Share(found.target.store, found.item, shareInfo, shareName);
         }
 
         /// <summary>
@@ -116,13 +102,8 @@ namespace GALLANIX.WebServer.Handlers.Edge
             {
                 throw new HandlerException(HttpStatusCode.BadRequest, "The path of the item to share is missing.");
             }
-            UploadTarget target = new CVWebHandlerDrive().GetUserStoreTarget(ref path);
-            GResultItem item = new EdgeIndexHelper().FindLatest(target.store.id, EdgeIndexHelper.Filter(EdgeIndexFields.FULL_PATH, Helper.ToIndexPath(target.store.syncWebFolderId, path)));
-            if (item == null)
-            {
-                throw new HandlerException(HttpStatusCode.NotFound, $"Item [{shareInfo.browseInfo.path}] does not exist.");
-            }
-            return Share(target.store, item, shareInfo, null);
+            EdgeItem found = new CVWebHandlerDrive().FindItem(ItemScope.UserStores, null, null, path, null);
+            return Share(found.target.store, found.item, shareInfo, null);
         }
 
         /// <summary>

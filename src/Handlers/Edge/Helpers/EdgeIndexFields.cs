@@ -23,6 +23,8 @@ namespace GALLANIX.WebServer.Handlers.Edge.Helpers
         public const string CONTENT_KEY = "CONTENT_KEY";
         public const string IS_TRASHED = "IS_TRASHED";
         public const string TAGS = "TAGS";
+        /// <summary>The custom properties, one value name=value each.</summary>
+        public const string CUSTOM_PROPERTIES = "CUSTOM_PROPERTIES";
         public const string TRANS_CLIENT_ID = "TRANS_CLIENT_ID";
         public const string BLACKLISTED = "BLACKLISTED";
     }

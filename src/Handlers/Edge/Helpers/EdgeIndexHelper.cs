@@ -204,6 +204,14 @@ namespace GALLANIX.WebServer.Handlers.Edge.Helpers
             return found == null || found.fieldValues.values.Count == 0 ? string.Empty : found.fieldValues.values[0];
         }
 
+        /// <summary>
+        /// All the values of the result's field.
+        /// </summary>
+        public static List<string> GetValues(GResultItem item, string field)
+        {
+            return item.fields.Where(f => f.field == field).SelectMany(f => f.fieldValues.values).ToList();
+        }
+
         #endregion
 
         #region Private Method(s)

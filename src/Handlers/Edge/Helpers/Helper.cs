@@ -16,7 +16,8 @@ namespace GALLANIX.WebServer.Handlers.Edge.Helpers
         #region Items
 
         /// <summary>
-        /// The item with the GUID (or, without one, at the full path) in the context's store, or
+        /// The item with the GUID (without one: at the full path; without both: with the versionId),
+        /// not trashed, in the context's store, or
         /// in the shared folder at webPath when the share owner is given; the context falls back
         /// to the caller's drive when it names no store.
         /// </summary>
@@ -44,10 +45,12 @@ namespace GALLANIX.WebServer.Handlers.Edge.Helpers
             }
 
             EdgeIndexHelper indexHelper = new EdgeIndexHelper();
-            CVSearchGroup itemFilter = string.IsNullOrEmpty(fileId) ? EdgeIndexHelper.Filter(EdgeIndexFields.FULL_PATH, path) : EdgeIndexHelper.Filter(EdgeIndexFields.FILE_ID, fileId);
+            CVSearchGroup itemFilter = !string.IsNullOrEmpty(fileId) ? EdgeIndexHelper.Filter(EdgeIndexFields.FILE_ID, fileId)
+                : !string.IsNullOrEmpty(path) ? EdgeIndexHelper.Filter(EdgeIndexFields.FULL_PATH, path) : EdgeIndexHelper.Filter(EdgeIndexFields.VERSION_ID, versionId ?? string.Empty);
+            CVSearchGroup notTrashed = EdgeIndexHelper.Filter(EdgeIndexFields.IS_TRASHED, "false");
             GResultItem item = string.IsNullOrEmpty(versionId)
-                ? indexHelper.FindLatest(edgeContext.subclientId, itemFilter)
-                : indexHelper.Find(edgeContext.subclientId, itemFilter, EdgeIndexHelper.Filter(EdgeIndexFields.VERSION_ID, versionId)).FirstOrDefault();
+                ? indexHelper.FindLatest(edgeContext.subclientId, itemFilter, notTrashed)
+                : indexHelper.Find(edgeContext.subclientId, itemFilter, notTrashed, EdgeIndexHelper.Filter(EdgeIndexFields.VERSION_ID, versionId)).FirstOrDefault();
             if (item != null && shareOwner != null && item.filePath != webPath && !item.filePath.StartsWith(webPath + "\\"))
             {
                 item = null;
@@ -111,8 +114,16 @@ namespace GALLANIX.WebServer.Handlers.Edge.Helpers
         /// </summary>
         public static string ToIndexPath(int syncWebFolderId, string apiPath)
         {
+            return ToIndexPath(syncWebFolderId.ToString(), apiPath);
+        }
+
+        /// <summary>
+        /// The full index path of an API path relative to the given base path.
+        /// </summary>
+        public static string ToIndexPath(string basePath, string apiPath)
+        {
             string relative = (apiPath ?? string.Empty).Replace('/', '\\').Trim('\\');
-            return relative.Length == 0 ? syncWebFolderId.ToString() : syncWebFolderId + "\\" + relative;
+            return relative.Length == 0 ? basePath : basePath + "\\" + relative;
         }
 
         /// <summary>
