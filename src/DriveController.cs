@@ -84,7 +84,7 @@ namespace GALLANIX.WebServer.Controllers
 
         [HttpPost]
         [Route("getTagsForUser")]
-        public IActionResult GetTagsForUser(DM2ContentIndexingDataContract.GetContainersReq containersReq)
+        public IActionResult GetTagsForUser([FromBody] DM2ContentIndexingDataContract.GetContainersReq containersReq)
         {
             return Ok(new CVWebHandlerDrive().GetTagsForUser(containersReq));
         }

@@ -24,7 +24,7 @@ public partial class Program
         AppConf.Configure(builder.Configuration);
         string dataFile = Path.Combine(AppContext.BaseDirectory, builder.Configuration["CommServe:DataFile"]);
         builder.Services.AddSingleton(CommServe.Start(dataFile));
-        builder.Services.AddSingleton(new IndexServer());
+        builder.Services.AddSingleton(IndexServer.Start(Path.Combine(AppContext.BaseDirectory, builder.Configuration["IndexServer:DataFile"])));
         builder.Services.AddSingleton(new ContentStore(Path.Combine(builder.Environment.ContentRootPath, builder.Configuration["ContentStore:Folder"])));
 
         builder.Services.AddHttpContextAccessor();
@@ -33,6 +33,10 @@ public partial class Program
         builder.Services.AddSingleton<ICVIDAEntityDbContext, CVIDAEntityDbContext>();
         builder.Services.AddSingleton<ICVReportsDbContext, CVReportsDbContext>();
         builder.Services.AddSingleton<ICVClientDbContext, CVClientDbContext>();
+        builder.Services.AddSingleton<DriveDbContext>();
+        builder.Services.AddSingleton<IShareDBContext>(services => services.GetRequiredService<DriveDbContext>());
+        builder.Services.AddSingleton<ICommServeRESTApiDBContext>(services => services.GetRequiredService<DriveDbContext>());
+        builder.Services.AddSingleton<IJobManagerDbContext>(services => services.GetRequiredService<DriveDbContext>());
         builder.Services.AddControllers(options =>
             {
                 options.Filters.Add(new CVExceptionFilter());

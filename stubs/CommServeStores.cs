@@ -26,6 +26,8 @@ namespace CommServeStub
         public List<string> schedules { get; set; } = new List<string>();
         public int activatedByUserId { get; set; }
         public int activatedByUserGroupId { get; set; }
+        /// <summary>Where an index server keeps the drive's index.</summary>
+        public string indexPath { get; set; }
     }
 
     /// <summary>

@@ -1,16 +1,28 @@
 // Stand-in for the index server that holds the drive's metadata: documents of named fields,
 // kept in memory, searched by field filters (AND/OR, values, prefix) with facets, sort and
-// paging, and updated or deleted by filter.
+// paging, and updated or deleted by filter. Its starting documents come from IndexServerData.json.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using DM2ContentIndexingMsg;
+using Newtonsoft.Json;
 
 namespace IndexServerStub
 {
     public class IndexServer
     {
         private readonly List<Dictionary<string, List<string>>> documents = new List<Dictionary<string, List<string>>>();
+
+        /// <summary>
+        /// An index server holding the starting documents.
+        /// </summary>
+        public static IndexServer Start(string dataFile)
+        {
+            IndexServer server = new IndexServer();
+            server.documents.AddRange(JsonConvert.DeserializeObject<List<Dictionary<string, List<string>>>>(File.ReadAllText(dataFile)));
+            return server;
+        }
 
         /// <summary>
         /// Adds a document.
@@ -85,14 +97,15 @@ namespace IndexServerStub
 
             if (request.facetRequests != null)
             {
+                // One facet result per value of each field asked for, holding the value and its count.
                 response.facetResults = new FacetResults
                 {
-                    facetResult = request.facetRequests.facetRequest.Select(facet => new FacetResult
-                    {
-                        name = facet.name,
-                        stringParameter = found.Where(d => d.ContainsKey(facet.name)).SelectMany(d => d[facet.name])
-                            .GroupBy(v => v).Select(g => new StringParameter { name = g.Key, count = g.Count() }).ToList()
-                    }).ToList()
+                    facetResult = request.facetRequests.facetRequest.SelectMany(facet => found.Where(d => d.ContainsKey(facet.name)).SelectMany(d => d[facet.name])
+                        .GroupBy(v => v).Select(g => new FacetResult
+                        {
+                            name = facet.name,
+                            stringParameter = new List<StringParameter> { new StringParameter { name = g.Key, count = g.Count() } }
+                        })).ToList()
                 };
             }
             return response;

@@ -27,16 +27,14 @@ namespace GALLANIX.WebServer.Tests
             return ServerFixture.Upload(alice, "/drive/file/action/upload", name, parentPath, Encoding.UTF8.GetBytes(text));
         }
 
-        private static async Task<JToken> Get(HttpClient client, string route)
+        private static Task<JToken> Get(HttpClient client, string route)
         {
-            HttpResponseMessage response = await client.GetAsync(route);
-            return response.IsSuccessStatusCode ? await ServerFixture.Read(response) : new JObject { ["status"] = (int)response.StatusCode };
+            return ServerFixture.Send(client, HttpMethod.Get, route);
         }
 
-        private static async Task<JToken> Post(HttpClient client, string route, object body)
+        private static Task<JToken> Post(HttpClient client, string route, object body)
         {
-            HttpResponseMessage response = await client.PostAsync(route, body == null ? null : ServerFixture.Json(body));
-            return response.IsSuccessStatusCode ? await ServerFixture.Read(response) : new JObject { ["status"] = (int)response.StatusCode };
+            return ServerFixture.Send(client, HttpMethod.Post, route, body);
         }
 
         private async Task<int> Share(string path, object users, int status = 0)

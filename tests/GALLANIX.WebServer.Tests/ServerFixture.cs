@@ -86,6 +86,15 @@ namespace GALLANIX.WebServer.Tests
             return Encoding.UTF8.GetString(Services.GetRequiredService<ContentStore>().Get((string)uploaded["versionId"]));
         }
 
+        /// <summary>
+        /// Sends the request with the body as JSON; answers the body, or {status} when refused.
+        /// </summary>
+        public static async Task<JToken> Send(HttpClient client, HttpMethod method, string route, object body = null)
+        {
+            HttpResponseMessage response = await client.SendAsync(new HttpRequestMessage(method, route) { Content = body == null ? null : Json(body) });
+            return response.IsSuccessStatusCode ? await Read(response) : new JObject { ["status"] = (int)response.StatusCode };
+        }
+
         public static StringContent Json(object body)
         {
             return new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");

@@ -45,13 +45,14 @@ namespace GALLANIX.WebServer.Handlers.Edge
 
     /// <summary>
     /// Where the item lookup looks: the caller's stores (the drive, or on contentstore routes the
-    /// caller's content stores), a share's folder, or a client's backed-up file system.
+    /// caller's content stores), a share's folder, or one store by subclient id (a client's
+    /// backed-up file system, say), for its owner or an admin.
     /// </summary>
     public enum ItemScope
     {
         UserStores,
         Share,
-        Client
+        Subclient
     }
 
     /// <summary>
@@ -74,7 +75,7 @@ namespace GALLANIX.WebServer.Handlers.Edge
     /// <summary>
     /// The drive's operations on the user's stores, shares and clients' file systems.
     /// </summary>
-    public class CVWebHandlerDrive : CVWebHandlerBase
+    public partial class CVWebHandlerDrive : CVWebHandlerBase
     {
         #region Members
 
@@ -139,7 +140,7 @@ namespace GALLANIX.WebServer.Handlers.Edge
         /// <summary>
         /// The item lookup that the drive's routes go through: finds the item by fileId, else by
         /// versionId, else by API path (empty: the scope's root) in the scope. scopeId names the
-        /// share, the client's file system subclient, or on contentstore routes one of the caller's
+        /// share, the subclient, or on contentstore routes one of the caller's
         /// stores (empty or 0: any of them; by path the path's first segment names the store).
         /// Trashed items are not found, and the item must lie at or under the scope's base path.
         /// </summary>
@@ -153,14 +154,9 @@ namespace GALLANIX.WebServer.Handlers.Edge
             {
                 targets.Add(GetShareTarget(id, needsEdit));
             }
-            else if (scope == ItemScope.Client)
+            else if (scope == ItemScope.Subclient)
             {
-                CommServeSubclient fileSystem = CommServe.GetSubclient(id);
-                if (fileSystem == null || fileSystem.storeType != CommServeSubclient.FileSystem)
-                {
-                    throw new HandlerException(HttpStatusCode.NotFound, $"File system [{scopeId}] does not exist.");
-                }
-                targets.Add(GetClientTarget(fileSystem.clientId));
+                targets.Add(GetSubclientTarget(CommServe.GetSubclient(id)));
             }
             else if (IsContentStoreRequest && !byPath)
             {
@@ -235,10 +231,11 @@ namespace GALLANIX.WebServer.Handlers.Edge
             EdgeIndexHelper indexHelper = new EdgeIndexHelper();
             string folderPath = target.basePath;
             string parentGuid;
+            CVSearchGroup live = EdgeIndexHelper.Filter(EdgeIndexFields.IS_TRASHED, "false");
             // One commit at a time, so that folders and versions are not made twice.
             lock (Services.GetRequiredService<IndexServerStub.IndexServer>())
             {
-                parentGuid = indexHelper.FindLatest(store.id, EdgeIndexHelper.Filter(EdgeIndexFields.FULL_PATH, folderPath))?.documentId;
+                parentGuid = indexHelper.FindLatest(store.id, EdgeIndexHelper.Filter(EdgeIndexFields.FULL_PATH, folderPath), live)?.documentId;
                 if (parentGuid == null)
                 {
                     return new SimpleUploadResponse { errorCode = EdgeErrorCodeConstants.EdgeDriveErrorCodes.InvalidUploadPath, errorMessage = "The upload folder does not exist." };
@@ -246,7 +243,7 @@ namespace GALLANIX.WebServer.Handlers.Edge
                 foreach (string segment in (parentPath ?? string.Empty).Split('/', '\\').Where(s => s.Length > 0))
                 {
                     folderPath += "\\" + segment;
-                    GResultItem folder = indexHelper.FindLatest(store.id, EdgeIndexHelper.Filter(EdgeIndexFields.FULL_PATH, folderPath));
+                    GResultItem folder = indexHelper.FindLatest(store.id, EdgeIndexHelper.Filter(EdgeIndexFields.FULL_PATH, folderPath), live);
                     if (folder != null && EdgeIndexHelper.GetField(folder, EdgeIndexFields.IS_FOLDER) != "true")
                     {
                         return new SimpleUploadResponse { errorCode = EdgeErrorCodeConstants.EdgeDriveErrorCodes.ExistingItemFound, errorMessage = "A file stands where a folder of the path should be." };
@@ -255,7 +252,7 @@ namespace GALLANIX.WebServer.Handlers.Edge
                 }
 
                 string fullPath = folderPath + "\\" + name;
-                GResultItem existing = indexHelper.FindLatest(store.id, EdgeIndexHelper.Filter(EdgeIndexFields.FULL_PATH, fullPath));
+                GResultItem existing = indexHelper.FindLatest(store.id, EdgeIndexHelper.Filter(EdgeIndexFields.FULL_PATH, fullPath), live);
                 if (existing != null && EdgeIndexHelper.GetField(existing, EdgeIndexFields.IS_FOLDER) == "true")
                 {
                     return new SimpleUploadResponse { errorCode = EdgeErrorCodeConstants.EdgeDriveErrorCodes.ExistingItemFound, errorMessage = "A folder stands at the file's path." };
@@ -343,21 +340,27 @@ namespace GALLANIX.WebServer.Handlers.Edge
         /// </summary>
         public UploadTarget GetClientTarget(int clientId)
         {
-            CommServeClient client = CommServe.GetClient(clientId);
+            return GetSubclientTarget(CommServe.GetFileSystemSubclient(clientId));
+        }
+
+        /// <summary>
+        /// A store (null: not found), for its owner or an admin.
+        /// </summary>
+        public UploadTarget GetSubclientTarget(CommServeSubclient store)
+        {
             CommServeUser user = CommServe.GetUser(WebSessionInfo.UserId);
-            if (client == null)
+            if (store == null)
             {
-                throw new HandlerException(HttpStatusCode.NotFound, $"Client [{clientId}] does not exist.");
+                throw new HandlerException(HttpStatusCode.NotFound, "The store does not exist.");
             }
             if (user == null)
             {
-                throw new HandlerException(HttpStatusCode.Unauthorized, "Sign in to reach a client's file system.");
+                throw new HandlerException(HttpStatusCode.Unauthorized, "Sign in to reach a store.");
             }
-            if (client.ownerUserId != user.id && !user.isAdmin)
+            if (store.ownerUserId != user.id && !user.isAdmin)
             {
-                throw new HandlerException(HttpStatusCode.Forbidden, $"The user cannot reach client [{clientId}].");
+                throw new HandlerException(HttpStatusCode.Forbidden, $"The user cannot reach store [{store.id}].");
             }
-            CommServeSubclient store = CommServe.GetFileSystemSubclient(clientId);
             new EdgeIndexHelper().EnsureRootFolder(store);
             return new UploadTarget { store = store, basePath = store.syncWebFolderId.ToString() };
         }

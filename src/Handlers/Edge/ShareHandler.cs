@@ -401,19 +401,28 @@ namespace GALLANIX.WebServer.Handlers.Edge
             return WebSessionInfo.UserId;
         }
 
-        private CommServeUser ResolveUser(UserEntity user)
+        /// <summary>
+        /// The CommServe user that the entity names by id or by name; 400 when there is none.
+        /// </summary>
+        public CommServeUser ResolveUser(UserEntity user)
         {
             CommServeUser found = user == null ? null : user.userId > 0 ? CommServe.GetUser(user.userId) : CommServe.users.FirstOrDefault(u => u.name == user.userName);
             return found ?? throw new HandlerException(HttpStatusCode.BadRequest, $"User [{user?.userId}{user?.userName}] does not exist.");
         }
 
-        private UserEntity ToUserEntity(int userId)
+        /// <summary>
+        /// The entity of the user with the id.
+        /// </summary>
+        public UserEntity ToUserEntity(int userId)
         {
             CommServeUser user = CommServe.GetUser(userId);
             return new UserEntity { userId = userId, userGUID = user?.guid, userName = user?.name };
         }
 
-        private Dictionary<int, string> ToPermissions(List<SharePermissionInfo> users)
+        /// <summary>
+        /// The users' permissions by user id: view or edit (view when absent); 400 for another.
+        /// </summary>
+        public Dictionary<int, string> ToPermissions(List<SharePermissionInfo> users)
         {
             return users.ToDictionary(u => ResolveUser(u.user).id, u => ValidPermission(u.permission ?? CommServeShare.View));
         }

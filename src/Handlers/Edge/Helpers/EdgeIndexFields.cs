@@ -27,5 +27,7 @@ namespace GALLANIX.WebServer.Handlers.Edge.Helpers
         public const string CUSTOM_PROPERTIES = "CUSTOM_PROPERTIES";
         public const string TRANS_CLIENT_ID = "TRANS_CLIENT_ID";
         public const string BLACKLISTED = "BLACKLISTED";
+        /// <summary>The change stamp, rising with every add and change of a document.</summary>
+        public const string CHANGE_STAMP = "CHANGE_STAMP";
     }
 }

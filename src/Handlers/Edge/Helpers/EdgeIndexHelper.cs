@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using AppMsg;
 using CommonMsg;
 using CommServeStub;
@@ -28,6 +29,11 @@ namespace GALLANIX.WebServer.Handlers.Edge.Helpers
         #region Members
 
         private const string EnableNavigationParam = "ENABLE_NAVIGATION";
+
+        /// <summary>
+        /// The last change stamp handed out; starts from the clock, so stamps rise across restarts.
+        /// </summary>
+        private static long lastChangeStamp = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
 
         private IndexServer IndexServer
         {
@@ -65,19 +71,11 @@ namespace GALLANIX.WebServer.Handlers.Edge.Helpers
                     Dictionary<string, List<string>> fields = ToFields(item.customProperties);
                     Dictionary<string, string> match = ToFields(item.oldProperties).ToDictionary(f => f.Key, f => f.Value[0]);
                     match[EdgeIndexFields.SUBCLIENT_ID] = subclientId.ToString();
-                    switch (operationType)
+                    if (operationType == OperationType.Add)
                     {
-                        case OperationType.Add:
-                            fields[EdgeIndexFields.SUBCLIENT_ID] = new List<string> { subclientId.ToString() };
-                            IndexServer.Add(fields);
-                            break;
-                        case OperationType.Modify:
-                            IndexServer.Update(match, fields);
-                            break;
-                        case OperationType.Delete:
-                            IndexServer.Delete(match);
-                            break;
+                        fields[EdgeIndexFields.SUBCLIENT_ID] = new List<string> { subclientId.ToString() };
                     }
+                    Write(operationType, match, fields);
                 }
                 return true;
             }
@@ -146,7 +144,7 @@ namespace GALLANIX.WebServer.Handlers.Edge.Helpers
         public string AddFolder(CommServeSubclient store, string fullPath, string name, string parentGuid)
         {
             string folderId = Guid.NewGuid().ToString();
-            IndexServer.Add(new Dictionary<string, List<string>>
+            Write(OperationType.Add, null, new Dictionary<string, List<string>>
             {
                 { EdgeIndexFields.FILE_ID, new List<string> { folderId } },
                 { EdgeIndexFields.IS_LATEST, new List<string> { "true" } },
@@ -215,6 +213,27 @@ namespace GALLANIX.WebServer.Handlers.Edge.Helpers
         #endregion
 
         #region Private Method(s)
+
+        /// <summary>
+        /// Sends an add, change or delete to the index server; adds and changes get a new change stamp.
+        /// </summary>
+        private void Write(OperationType operationType, Dictionary<string, string> match, Dictionary<string, List<string>> fields)
+        {
+            if (operationType == OperationType.Delete)
+            {
+                IndexServer.Delete(match);
+                return;
+            }
+            fields[EdgeIndexFields.CHANGE_STAMP] = new List<string> { Interlocked.Increment(ref lastChangeStamp).ToString() };
+            if (operationType == OperationType.Add)
+            {
+                IndexServer.Add(fields);
+            }
+            else
+            {
+                IndexServer.Update(match, fields);
+            }
+        }
 
         private static Dictionary<string, List<string>> ToFields(NameValueMaps maps)
         {

@@ -1,9 +1,11 @@
 using System;
 using System.Linq;
 using System.Text;
+using ApiMsg;
 using CommServeStub;
 using CvEntitiesMsg;
 using DM2ContentIndexingMsg;
+using EvExternalCppSharp;
 using GALLANIX.WebServer.Controllers.Impl;
 
 namespace GALLANIX.WebServer.Handlers.Edge.Helpers
@@ -13,6 +15,8 @@ namespace GALLANIX.WebServer.Handlers.Edge.Helpers
     /// </summary>
     public class Helper : CVWebHandlerBase
     {
+        private const int ForeignKeyViolation = 547;
+
         #region Items
 
         /// <summary>
@@ -103,6 +107,34 @@ namespace GALLANIX.WebServer.Handlers.Edge.Helpers
                 errorMessage = "The user cannot edit the store.";
             }
             return owns;
+        }
+
+        #endregion
+
+        #region Share subscriptions
+
+        /// <summary>
+        /// Keeps the caller's notification and alert subscription on a share the caller can see.
+        /// An unknown share, or one the caller cannot see, answers the database's foreign key
+        /// violation (547).
+        /// </summary>
+        public void AddUpdateNotificationAndAlertSubscriptionsForShares(AddShareNotificationSubscriptionReq req, ref GenericResp response)
+        {
+            int userId = WebSessionInfo.UserId;
+            using (EvSecurityCheckManagedCppSharp securityCheck = new EvSecurityCheckManagedCppSharp(WebSessionInfo.LocaleId))
+            {
+                if (req == null || !securityCheck.canViewShare(userId, 0, req.shareId))
+                {
+                    response.errorCode = ForeignKeyViolation;
+                    return;
+                }
+            }
+            lock (CommServe)
+            {
+                CommServe.shareSubscriptions.RemoveAll(s => s.shareId == req.shareId && s.userId == userId);
+                CommServe.shareSubscriptions.Add(new ShareNotificationSubscription { shareId = req.shareId, userId = userId, notification = req.notification, alert = req.alert });
+            }
+            response.errorCode = 0;
         }
 
         #endregion

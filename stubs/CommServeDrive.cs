@@ -1,0 +1,109 @@
+// Stand-in for the CommServe's tables and services behind the drive: item permissions,
+// activity, share subscriptions, blacklisted sync clients, jobs, sync downs and the mail outbox,
+// kept in memory.
+using System.Collections.Generic;
+using System.Linq;
+using ApiMsg;
+
+namespace CommServeStub
+{
+    /// <summary>
+    /// An activity, with the owner of the item it is about.
+    /// </summary>
+    public class CommServeActivity
+    {
+        public EdgeActivity activity { get; set; }
+        public int itemOwnerId { get; set; }
+    }
+
+    /// <summary>
+    /// A sync client whose deletions in a drive are held until the drive's owner allows them.
+    /// </summary>
+    public class CommServeBlacklistedClient
+    {
+        public const string NotifyAdmin = "NotifyAdmin";
+
+        public int subclientId { get; set; }
+        public int clientId { get; set; }
+        public string status { get; set; }
+    }
+
+    /// <summary>
+    /// A job of a client's subclient: Running, Suspended or Completed.
+    /// </summary>
+    public class CommServeJob
+    {
+        public const string Running = "Running";
+        public const string Suspended = "Suspended";
+        public const string Completed = "Completed";
+
+        public int id { get; set; }
+        public int clientId { get; set; }
+        public int subclientId { get; set; }
+        public string status { get; set; }
+    }
+
+    /// <summary>
+    /// A sync down of a store to a client that was asked for.
+    /// </summary>
+    public class CommServeSyncDown
+    {
+        public int subclientId { get; set; }
+        public int destinationClientId { get; set; }
+    }
+
+    /// <summary>
+    /// A mail that the CommServe sent.
+    /// </summary>
+    public class CommServeMail
+    {
+        public string to { get; set; }
+        public string cc { get; set; }
+        public string replyTo { get; set; }
+        public string subject { get; set; }
+        public string body { get; set; }
+        public string attachmentPath { get; set; }
+        public bool isHtml { get; set; }
+        public bool highImportance { get; set; }
+    }
+
+    public partial class CommServe
+    {
+        /// <summary>The explicit permissions on items: fileId, then user id and view or edit.</summary>
+        public Dictionary<string, Dictionary<int, string>> itemPermissions { get; set; } = new Dictionary<string, Dictionary<int, string>>();
+        public List<CommServeActivity> activities { get; set; } = new List<CommServeActivity>();
+        public List<ShareNotificationSubscription> shareSubscriptions { get; set; } = new List<ShareNotificationSubscription>();
+        public List<CommServeBlacklistedClient> blacklistedClients { get; set; } = new List<CommServeBlacklistedClient>();
+        public List<CommServeJob> jobs { get; set; } = new List<CommServeJob>();
+        public List<CommServeSyncDown> syncDowns { get; set; } = new List<CommServeSyncDown>();
+        public List<CommServeMail> mailOutbox { get; set; } = new List<CommServeMail>();
+
+        /// <summary>
+        /// Resumes a suspended job; answers an error message, or null when it resumed.
+        /// </summary>
+        public string ResumeJob(int jobId)
+        {
+            lock (this)
+            {
+                CommServeJob job = jobs.FirstOrDefault(j => j.id == jobId);
+                if (job == null || job.status != CommServeJob.Suspended)
+                {
+                    return job == null ? $"Job [{jobId}] does not exist." : $"Job [{jobId}] is {job.status}, not suspended.";
+                }
+                job.status = CommServeJob.Running;
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// Puts the mail in the outbox.
+        /// </summary>
+        public void SendMail(CommServeMail mail)
+        {
+            lock (this)
+            {
+                mailOutbox.Add(mail);
+            }
+        }
+    }
+}
