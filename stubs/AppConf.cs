@@ -1,6 +1,9 @@
 // Stand-in for the maker's web library settings (CVWebLibStandard.AppConf): reads the web
-// server's folders and URLs from the program's configuration.
+// server's folders and URLs from the configuration of the program that serves the current
+// request (outside a request: of the program that started last).
+using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace CVWebLibStandard
 {
@@ -15,12 +18,17 @@ namespace CVWebLibStandard
 
         public static string getRestoreFolderPath()
         {
-            return configuration["RestoreFolder"];
+            return Configuration["RestoreFolder"];
         }
 
         public static string getMasterWebserverUrl()
         {
-            return configuration["MasterWebserverUrl"];
+            return Configuration["MasterWebserverUrl"];
+        }
+
+        private static IConfiguration Configuration
+        {
+            get { return new HttpContextAccessor().HttpContext?.RequestServices.GetService<IConfiguration>() ?? configuration; }
         }
     }
 }

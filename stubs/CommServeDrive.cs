@@ -29,7 +29,8 @@ namespace CommServeStub
     }
 
     /// <summary>
-    /// A job of a client's subclient: Running, Suspended or Completed.
+    /// A job of a client's subclient, or a user's retrieve job with the file it wrote: Running,
+    /// Suspended or Completed.
     /// </summary>
     public class CommServeJob
     {
@@ -41,6 +42,8 @@ namespace CommServeStub
         public int clientId { get; set; }
         public int subclientId { get; set; }
         public string status { get; set; }
+        public int ownerUserId { get; set; }
+        public string outputPath { get; set; }
     }
 
     /// <summary>
@@ -77,6 +80,19 @@ namespace CommServeStub
         public List<CommServeJob> jobs { get; set; } = new List<CommServeJob>();
         public List<CommServeSyncDown> syncDowns { get; set; } = new List<CommServeSyncDown>();
         public List<CommServeMail> mailOutbox { get; set; } = new List<CommServeMail>();
+
+        /// <summary>
+        /// Adds the job under a new id.
+        /// </summary>
+        public CommServeJob AddJob(CommServeJob job)
+        {
+            lock (this)
+            {
+                job.id = NextId();
+                jobs.Add(job);
+                return job;
+            }
+        }
 
         /// <summary>
         /// Resumes a suspended job; answers an error message, or null when it resumed.

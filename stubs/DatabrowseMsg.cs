@@ -44,10 +44,3 @@ namespace IdxMetadataMsg
         public ClientID clientIDMetaData { get; set; }
     }
 }
-
-namespace DM2ContentIndexingDataContract
-{
-    public class GetContainersReq
-    {
-    }
-}

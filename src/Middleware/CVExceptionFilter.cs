@@ -29,7 +29,7 @@ namespace GALLANIX.WebServer.Middleware
             {
                 return;
             }
-            context.Result = new ObjectResult(new { errorCode, errorMessage = context.Exception.Message }) { StatusCode = statusCode };
+            context.Result = new ObjectResult(new { errorCode, errorMessage = context.Exception.Message }) { StatusCode = statusCode, ContentTypes = { "application/json" } };
             context.ExceptionHandled = true;
         }
     }

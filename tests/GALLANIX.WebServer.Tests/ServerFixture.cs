@@ -24,6 +24,7 @@ namespace GALLANIX.WebServer.Tests
         public const string Bob = "bob-token";
 
         public const long QuotaBytes = 1000000;
+        public const string WebPackageText = "web package";
 
         /// <summary>
         /// The CommServe's starting data, when not the stand-in's own.
@@ -37,6 +38,9 @@ namespace GALLANIX.WebServer.Tests
             builder.UseSetting("ContentStore:Folder", Path.Combine(dataFolder, "contentstore"));
             builder.UseSetting("RestoreFolder", Path.Combine(dataFolder, "restore"));
             builder.UseSetting("Drive:QuotaBytes", QuotaBytes.ToString());
+            Directory.CreateDirectory(dataFolder);
+            File.WriteAllText(Path.Combine(dataFolder, "package.zip"), WebPackageText);
+            builder.UseSetting("ServiceCommcell:WebPackageFile", Path.Combine(dataFolder, "package.zip"));
             if (DataFile != null)
             {
                 builder.UseSetting("CommServe:DataFile", DataFile);

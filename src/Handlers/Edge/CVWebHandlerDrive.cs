@@ -14,6 +14,7 @@ using GALLANIX.WebServer.Controllers;
 using GALLANIX.WebServer.Controllers.Impl;
 using GALLANIX.WebServer.Handlers.Edge.Helpers;
 using GALLANIX.WebServer.Services;
+using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -112,11 +113,16 @@ namespace GALLANIX.WebServer.Handlers.Edge
         #region Stores
 
         /// <summary>
-        /// True on contentstore routes, which reach all the user's stores rather than the drive.
+        /// True on contentstore (and stream/contentstore) routes, which reach all the user's stores
+        /// rather than the drive.
         /// </summary>
         public bool IsContentStoreRequest
         {
-            get { return HttpContext.Request.Path.StartsWithSegments("/contentstore", StringComparison.OrdinalIgnoreCase); }
+            get
+            {
+                PathString path = HttpContext.Request.Path;
+                return path.StartsWithSegments("/contentstore", StringComparison.OrdinalIgnoreCase) || path.StartsWithSegments("/stream/contentstore", StringComparison.OrdinalIgnoreCase);
+            }
         }
 
         /// <summary>
