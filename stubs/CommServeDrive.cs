@@ -1,6 +1,6 @@
 // Stand-in for the CommServe's tables and services behind the drive: item permissions,
-// activity, share subscriptions, blacklisted sync clients, jobs, sync downs and the mail outbox,
-// kept in memory.
+// activity, share subscriptions, blacklisted sync clients, jobs, sync downs, the mail outbox,
+// custom property definitions and records, kept in memory.
 using System.Collections.Generic;
 using System.Linq;
 using ApiMsg;
@@ -70,6 +70,15 @@ namespace CommServeStub
         public bool highImportance { get; set; }
     }
 
+    /// <summary>
+    /// A record, with its owner.
+    /// </summary>
+    public class CommServeRecord
+    {
+        public int ownerUserId { get; set; }
+        public AppMsg.RecordInfo info { get; set; }
+    }
+
     public partial class CommServe
     {
         /// <summary>The explicit permissions on items: fileId, then user id and view or edit.</summary>
@@ -80,6 +89,8 @@ namespace CommServeStub
         public List<CommServeJob> jobs { get; set; } = new List<CommServeJob>();
         public List<CommServeSyncDown> syncDowns { get; set; } = new List<CommServeSyncDown>();
         public List<CommServeMail> mailOutbox { get; set; } = new List<CommServeMail>();
+        public List<AppMsg.CustomPropertyInfo> customPropertyDefinitions { get; set; } = new List<AppMsg.CustomPropertyInfo>();
+        public List<CommServeRecord> records { get; set; } = new List<CommServeRecord>();
 
         /// <summary>
         /// Adds the job under a new id.

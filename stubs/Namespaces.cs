@@ -18,5 +18,10 @@ namespace CVIMWSDataContractStandard { internal static class NamespaceMarker { }
 namespace CVCryptoMgrCppSharp { internal static class NamespaceMarker { } }
 namespace DM2ContentCommon { internal static class NamespaceMarker { } }
 namespace IMWSDataContract { internal static class NamespaceMarker { } }
+namespace com.obrotro.cv.IMWSDataContract { internal static class NamespaceMarker { } }
+namespace CVWebServiceCore.Handler { internal static class NamespaceMarker { } }
+namespace CVWebServiceCore.ManagedMsg { internal static class NamespaceMarker { } }
+namespace ObjMsg { internal static class NamespaceMarker { } }
+namespace AppMsg.Extensions { internal static class NamespaceMarker { } }
 namespace Syncfusion.Collections { internal static class NamespaceMarker { } }
 namespace Syncfusion.FileIO { internal static class NamespaceMarker { } }

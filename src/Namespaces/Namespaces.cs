@@ -5,3 +5,11 @@ namespace GALLANIX.Web.Business { }
 namespace GALLANIX.WebServer.Model.ViewModels { }
 
 namespace GALLANIX.WebServer.Handlers.Edge.Helpers { }
+
+namespace GALLANIX.WebServer.Handlers.Extensions { }
+
+namespace GALLANIX.WebServer.Util { }
+
+namespace GALLANIX.WebServer.ModelBinders { }
+
+namespace GALLANIX.WebServer.Model.ViewModels.Edge { }

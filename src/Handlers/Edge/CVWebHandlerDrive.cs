@@ -277,13 +277,14 @@ namespace GALLANIX.WebServer.Handlers.Edge
                 bool updated = indexHelper.UpdateIndexList(items, store.id, OperationType.Modify, ref errorCode, ref errorMessage)
                     && indexHelper.UpdateIndexList(new List<CVCentralIndexItem>
                     {
-                        IndexItem(null,
+                        IndexItem(null, new[] {
                             Field(EdgeIndexFields.FILE_ID, fileId), Field(EdgeIndexFields.VERSION_ID, versionId), Field(EdgeIndexFields.VERSION, version.ToString()),
                             Field(EdgeIndexFields.IS_LATEST, "true"), Field(EdgeIndexFields.FULL_PATH, fullPath), Field(EdgeIndexFields.FILE_NAME, name),
                             Field(EdgeIndexFields.PARENT_GUID, parentGuid), Field(EdgeIndexFields.IS_FOLDER, "false"), Field(EdgeIndexFields.SIZE, bytes.Length.ToString()),
                             Field(EdgeIndexFields.MODIFIED_TIME, modifiedTime.ToString()), Field(EdgeIndexFields.OWNER_ID, store.ownerUserId.ToString()),
                             Field(EdgeIndexFields.CONTENT_KEY, versionId), Field(EdgeIndexFields.IS_TRASHED, "false"),
-                            Field(EdgeIndexFields.TRANS_CLIENT_ID, "0"), Field(EdgeIndexFields.BLACKLISTED, "false"))
+                            Field(EdgeIndexFields.TRANS_CLIENT_ID, "0"), Field(EdgeIndexFields.BLACKLISTED, "false") }
+                            .Concat(KeptValues(existing)).ToArray())
                     }, store.id, OperationType.Add, ref errorCode, ref errorMessage);
                 if (!updated)
                 {
@@ -461,6 +462,15 @@ namespace GALLANIX.WebServer.Handlers.Edge
             return CommServe.GetUserStores(userId)
                 .SelectMany(s => indexHelper.Find(s.id, EdgeIndexHelper.Filter(EdgeIndexFields.IS_FOLDER, "false")))
                 .Sum(item => long.Parse(EdgeIndexHelper.GetField(item, EdgeIndexFields.SIZE)));
+        }
+
+        /// <summary>
+        /// The tags and custom properties of the item's latest version, which a new version keeps.
+        /// </summary>
+        private static IEnumerable<NameValueMap> KeptValues(GResultItem existing)
+        {
+            return existing == null ? Enumerable.Empty<NameValueMap>()
+                : new[] { EdgeIndexFields.TAGS, EdgeIndexFields.CUSTOM_PROPERTIES }.SelectMany(f => EdgeIndexHelper.GetValues(existing, f).Select(v => Field(f, v)));
         }
 
         private static NameValueMap Field(string name, string value)

@@ -595,12 +595,33 @@ namespace GALLANIX.WebServer.Handlers.Edge
         /// </summary>
         public List<StringParameter> GetTagsForUser(DM2ContentIndexingDataContract.GetContainersReq containersReq)
         {
+            return GetTagCounts(CommServe.GetUserStores(RequireDrive().userId));
+        }
+
+        /// <summary>
+        /// The tags on the latest versions of the stores' items, each with how many items carry it.
+        /// </summary>
+        public List<StringParameter> GetTagCounts(IEnumerable<CommServeSubclient> stores)
+        {
             CVSearchReq searchReq = new CVSearchReq { facetRequests = new databrowseMsg.FacetRequests() };
             searchReq.facetRequests.facetRequest.Add(new databrowseMsg.FacetInfo { name = EdgeIndexFields.TAGS });
-            searchReq.advSearchGrp.commonFilter.Add(EdgeIndexHelper.Filter(EdgeIndexFields.SUBCLIENT_ID, CommServe.GetUserStores(RequireDrive().userId).Select(s => s.id.ToString()).ToArray()));
+            searchReq.advSearchGrp.commonFilter.Add(EdgeIndexHelper.Filter(EdgeIndexFields.SUBCLIENT_ID, stores.Select(s => s.id.ToString()).ToArray()));
             searchReq.advSearchGrp.commonFilter.Add(EdgeIndexHelper.Filter(EdgeIndexFields.IS_LATEST, "true"));
             searchReq.advSearchGrp.commonFilter.Add(EdgeIndexHelper.Filter(EdgeIndexFields.IS_TRASHED, "false"));
             return new EdgeIndexHelper().Search(searchReq).facetResults.facetResult.Select(f => f.stringParameter[0]).ToList();
+        }
+
+        #endregion
+
+        #region Item values
+
+        /// <summary>
+        /// Sets the values of a multi-valued field (tags, custom properties) on every version of the item.
+        /// </summary>
+        public void SetItemValues(EdgeItem found, string field, List<string> values)
+        {
+            NameValueMap[] fields = values.Count == 0 ? new[] { Field(field, null) } : values.Select(v => Field(field, v)).ToArray();
+            WriteDocuments(found.target.store.id, new List<CVCentralIndexItem> { IndexItem(new NameValueMaps { nameValues = { Field(EdgeIndexFields.FILE_ID, found.item.documentId) } }, fields) }, OperationType.Modify);
         }
 
         #endregion

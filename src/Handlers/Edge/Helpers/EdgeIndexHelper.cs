@@ -244,7 +244,11 @@ namespace GALLANIX.WebServer.Handlers.Edge.Helpers
                 {
                     fields[map.name] = new List<string>();
                 }
-                fields[map.name].Add(map.value);
+                // A null value names the field without a value, which empties it in a change.
+                if (map.value != null)
+                {
+                    fields[map.name].Add(map.value);
+                }
             }
             return fields;
         }
