@@ -29,8 +29,8 @@ namespace GALLANIX.WebServer.Controllers
         {
             int locId = 0;
             string loginName = null;
-            Guid csGuid = Guid.Empty;
-            WebSessionInfo.GetLoggedInUserInfo(ref csGuid, ref locId, ref loginName);
+            string csGuid;
+            WebSessionInfo.GetLoggedInUserInfo(out csGuid, out locId, out loginName);
             LoggedInUserId = locId;
             CurrentLocaleId = (int)WebSessionInfo.LocaleId;
             LoggedInUserName = loginName;
@@ -47,7 +47,7 @@ namespace GALLANIX.WebServer.Controllers
             CVWebHandlerDiscussion objHandlerDiscussion = new CVWebHandlerDiscussion();
             ApiMsg.DiscussionOperationResp operationResponse = new ApiMsg.DiscussionOperationResp();
             operationResponse.error = new ApiMsg.GenericResp();
-            string depth = GetConvertParameter<string>("depth", String.Empty);
+            string depth = GetConvertParameter("depth", String.Empty);
             
             try
             {
@@ -104,7 +104,7 @@ namespace GALLANIX.WebServer.Controllers
         [HttpGet("drive/file/{fileGuid}/Discussion/{discussionId}")]
         public IActionResult GetDiscussion_EdgeDrive(string fileGuid, string discussionId)
         {
-            string depth = GetConvertParameter<string>("depth", String.Empty);
+            string depth = GetConvertParameter("depth", String.Empty);
             
             CVWebHandlerDiscussion objHandlerDiscussion = new CVWebHandlerDiscussion();
             ApiMsg.DiscussionOperationResp operationResponse = new ApiMsg.DiscussionOperationResp();
@@ -297,7 +297,7 @@ namespace GALLANIX.WebServer.Controllers
             CVWebHandlerDiscussion objHandlerDiscussion = new CVWebHandlerDiscussion();
             ApiMsg.CommentsOperationResp operationResponse = new ApiMsg.CommentsOperationResp();
             operationResponse.error = new ApiMsg.GenericResp();
-            string depth = GetConvertParameter<string>("depth", String.Empty);
+            string depth = GetConvertParameter("depth", String.Empty);
             if (String.IsNullOrWhiteSpace(depth))
             {
                 operationResponse = GetReplies_EdgeDrive(fileGuid, discussionId, commentId);
@@ -577,7 +577,7 @@ namespace GALLANIX.WebServer.Controllers
             try
             {
                 int iShareId = 0, iPageSize = 0;
-                string strPageSize = GetConvertParameter<string>("depth", String.Empty);
+                string strPageSize = GetConvertParameter("depth", String.Empty);
                 CVWebHandlerDiscussion objHandlerDiscussion = new CVWebHandlerDiscussion();
                 if (!String.IsNullOrWhiteSpace(shareId) && Int32.TryParse(shareId, out iShareId) && !String.IsNullOrWhiteSpace(strPageSize) && Int32.TryParse(strPageSize, out iPageSize))
                 {
@@ -634,7 +634,7 @@ namespace GALLANIX.WebServer.Controllers
                     Logger.Write(Severity.ERROR, string.Format("Exception occured with error code :: {0}", operationResponse.error.errorCode), "GetDiscussionByEntity_Share");
                 }
 
-                return StatusCode(operationResponse.error.errorCode, operationResponse);
+                return operationResponse.error.errorCode == 204 ? NoContent() : StatusCode(operationResponse.error.errorCode, operationResponse);
             }
 
             return Ok(operationResponse);
@@ -783,7 +783,7 @@ namespace GALLANIX.WebServer.Controllers
             CVWebHandlerDiscussion objHandlerDiscussion = new CVWebHandlerDiscussion();
             ApiMsg.CommentsOperationResp operationResponse = new ApiMsg.CommentsOperationResp();
             operationResponse.error = new ApiMsg.GenericResp();
-            string strDepth = GetConvertParameter<string>("depth", String.Empty);
+            string strDepth = GetConvertParameter("depth", String.Empty);
             if (String.IsNullOrWhiteSpace(strDepth))
             {
                 operationResponse = GetReplies_Share(shareId, discussionId, commentId);
@@ -847,7 +847,7 @@ namespace GALLANIX.WebServer.Controllers
             operationResponse.error = new ApiMsg.GenericResp();
             try
             {
-                string strPageSize = GetConvertParameter<string>("depth", String.Empty);
+                string strPageSize = GetConvertParameter("depth", String.Empty);
                 int iShareId = 0, iPageSize = 0;
                 if (!String.IsNullOrWhiteSpace(shareId) && Int32.TryParse(shareId, out iShareId) && !String.IsNullOrWhiteSpace(strPageSize) && Int32.TryParse(strPageSize, out iPageSize) && !String.IsNullOrWhiteSpace(fileGuid))
                 {
@@ -925,8 +925,8 @@ namespace GALLANIX.WebServer.Controllers
                     {
                         ShareInfo objShareInfo = new ShareInfo();
                         ShareHelper objShareHelper = new ShareHelper();
-                        objShareHelper.GetShareInfoForShareId(iShareId, ref objShareInfo);
-                        if (objShareInfo.userId != LoggedInUserId)
+                        objShareHelper.GetShareInfoForShareId(iShareId, out objShareInfo);
+                        if (objShareInfo == null || objShareInfo.userId != LoggedInUserId)
                         {
                             operationResponse.error.errorCode = 403;
                             operationResponse.error.errorMessage = USER_PERMISSION_ERROR_MSG;
@@ -970,7 +970,7 @@ namespace GALLANIX.WebServer.Controllers
             CVWebHandlerDiscussion objHandlerDiscussion = new CVWebHandlerDiscussion();
             ApiMsg.CommentsOperationResp operationResponse = new ApiMsg.CommentsOperationResp();
             operationResponse.error = new ApiMsg.GenericResp();
-            string strDepth = GetConvertParameter<string>("depth", String.Empty);
+            string strDepth = GetConvertParameter("depth", String.Empty);
             if (String.IsNullOrWhiteSpace(strDepth))
             {
                 operationResponse = GetReplies_ShareFile(shareId, fileGuid, discussionId, commentId);
@@ -1228,7 +1228,7 @@ namespace GALLANIX.WebServer.Controllers
         [HttpGet("ShareFolder/{shareId}/Discussion/{discussionId}")]
         public IActionResult GetDiscussion_Share(string shareId, string discussionId)
         {
-            string strDepth = GetConvertParameter<string>("depth", String.Empty);
+            string strDepth = GetConvertParameter("depth", String.Empty);
            
             CVWebHandlerDiscussion objHandlerDiscussion = new CVWebHandlerDiscussion();
             ApiMsg.DiscussionOperationResp operationResponse = new ApiMsg.DiscussionOperationResp();
@@ -1532,7 +1532,7 @@ namespace GALLANIX.WebServer.Controllers
         [HttpGet("ShareFolder/{shareId}/file/{fileGuid}/Discussion/{discussionId}")]
         public IActionResult GetDiscussion_ShareFile(string shareId, string fileGuid, string discussionId)
         {
-            string strDepth = GetConvertParameter<string>("depth", String.Empty);
+            string strDepth = GetConvertParameter("depth", String.Empty);
 
             CVWebHandlerDiscussion objHandlerDiscussion = new CVWebHandlerDiscussion();
             ApiMsg.DiscussionOperationResp operationResponse = new ApiMsg.DiscussionOperationResp();
@@ -1749,7 +1749,7 @@ namespace GALLANIX.WebServer.Controllers
         [HttpGet("SubClient/{subclientId}/file/{fileGuid}/Discussion")]
         public IActionResult GetDiscussionByEntity_SubClient(string subclientId, string fileGuid)
         {
-            string depth = GetConvertParameter<string>("depth", String.Empty);
+            string depth = GetConvertParameter("depth", String.Empty);
             
             CVWebHandlerDiscussion objHandlerDiscussion = new CVWebHandlerDiscussion();
             ApiMsg.DiscussionOperationResp operationResponse = new ApiMsg.DiscussionOperationResp();
@@ -1962,7 +1962,7 @@ namespace GALLANIX.WebServer.Controllers
         [HttpGet("SubClient/{subclientId}/file/{fileGuid}/Discussion/{discussionId}/Comment/{commentId}/Replies")]
         public IActionResult GetCommentTree_SubClient(string subclientId,string fileGuid, string discussionId, string commentId)
         {
-            string strDepth = GetConvertParameter<string>("depth", String.Empty);
+            string strDepth = GetConvertParameter("depth", String.Empty);
             CVWebHandlerDiscussion objHandlerDiscussion = new CVWebHandlerDiscussion();
             ApiMsg.CommentsOperationResp operationResponse = new ApiMsg.CommentsOperationResp();
             operationResponse.error = new ApiMsg.GenericResp();
@@ -2064,7 +2064,7 @@ namespace GALLANIX.WebServer.Controllers
         [HttpGet("SubClient/{subclientId}/file/{fileGuid}/Discussion/{discussionId}")]
         public IActionResult GetDiscussion_SubClient(string subclientId, string fileGuid, string discussionId)
         {
-            string strDepth = GetConvertParameter<string>("depth", String.Empty);
+            string strDepth = GetConvertParameter("depth", String.Empty);
             
             CVWebHandlerDiscussion objHandlerDiscussion = new CVWebHandlerDiscussion();
             ApiMsg.DiscussionOperationResp operationResponse = new ApiMsg.DiscussionOperationResp();

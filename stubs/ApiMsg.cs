@@ -7,7 +7,17 @@ namespace ApiMsg
 
     public class GenericResp
     {
-        public int errorCode { get; set; }
+        private int errorCodeValue;
+
+        public int errorCode
+        {
+            get { return errorCodeValue; }
+            set { errorCodeValue = value; iserrorCodeSet = true; }
+        }
+
         public string errorMessage { get; set; }
+
+        [Newtonsoft.Json.JsonIgnore]
+        public bool iserrorCodeSet { get; private set; }
     }
 }

@@ -1,6 +1,6 @@
 // Stand-in for the CommServe's tables and services behind the drive: item permissions,
 // activity, share subscriptions, blacklisted sync clients, jobs, sync downs, the mail outbox,
-// custom property definitions and records, kept in memory.
+// custom property definitions, records, discussions and comments, kept in memory.
 using System.Collections.Generic;
 using System.Linq;
 using ApiMsg;
@@ -79,6 +79,34 @@ namespace CommServeStub
         public AppMsg.RecordInfo info { get; set; }
     }
 
+    /// <summary>
+    /// A discussion of an entity (a share's carries the share's id).
+    /// </summary>
+    public class CommServeDiscussion
+    {
+        public int id { get; set; }
+        public int entityType { get; set; }
+        public string entityGuid { get; set; }
+        public int shareId { get; set; }
+        public int creatorUserId { get; set; }
+        public long createdTime { get; set; }
+    }
+
+    /// <summary>
+    /// A comment of a discussion, or a reply to another (parentCommentId).
+    /// </summary>
+    public class CommServeComment
+    {
+        public int id { get; set; }
+        public int discussionId { get; set; }
+        public int parentCommentId { get; set; }
+        public int authorUserId { get; set; }
+        public string content { get; set; }
+        public int status { get; set; }
+        public long createdTime { get; set; }
+        public long modifiedTime { get; set; }
+    }
+
     public partial class CommServe
     {
         /// <summary>The explicit permissions on items: fileId, then user id and view or edit.</summary>
@@ -91,6 +119,8 @@ namespace CommServeStub
         public List<CommServeMail> mailOutbox { get; set; } = new List<CommServeMail>();
         public List<AppMsg.CustomPropertyInfo> customPropertyDefinitions { get; set; } = new List<AppMsg.CustomPropertyInfo>();
         public List<CommServeRecord> records { get; set; } = new List<CommServeRecord>();
+        public List<CommServeDiscussion> discussions { get; set; } = new List<CommServeDiscussion>();
+        public List<CommServeComment> comments { get; set; } = new List<CommServeComment>();
 
         /// <summary>
         /// Adds the job under a new id.
