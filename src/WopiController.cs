@@ -26,7 +26,7 @@ namespace GALLANIX.WebServer.Controllers
 
         public WopiController(IServiceProvider provider) : base(provider)
         {
-            accessToken = GetConvertParameter<string>("access_token", string.Empty);
+            accessToken = GetConvertParameter("access_token", string.Empty);
             wopiHandler = new CVWebHandlerWopi(accessToken);
         }
 

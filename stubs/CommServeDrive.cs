@@ -1,6 +1,7 @@
 // Stand-in for the CommServe's tables and services behind the drive: item permissions,
 // activity, share subscriptions, blacklisted sync clients, jobs, sync downs, the mail outbox,
-// custom property definitions, records, discussions and comments, kept in memory.
+// custom property definitions, records, discussions and comments, pending web edits and the
+// WOPI editor's user info, kept in memory.
 using System.Collections.Generic;
 using System.Linq;
 using ApiMsg;
@@ -107,6 +108,21 @@ namespace CommServeStub
         public long modifiedTime { get; set; }
     }
 
+    /// <summary>
+    /// A file that a user has queued for editing in the browser.
+    /// </summary>
+    public class CommServePendingEdit
+    {
+        public int userId { get; set; }
+        public string fileId { get; set; }
+        public string shareId { get; set; }
+        public bool isPublicShare { get; set; }
+        /// <summary>The file's path, relative to its store's root or to the share, base64.</summary>
+        public string filePath { get; set; }
+        public string shareToken { get; set; }
+        public long time { get; set; }
+    }
+
     public partial class CommServe
     {
         /// <summary>The explicit permissions on items: fileId, then user id and view or edit.</summary>
@@ -121,6 +137,9 @@ namespace CommServeStub
         public List<CommServeRecord> records { get; set; } = new List<CommServeRecord>();
         public List<CommServeDiscussion> discussions { get; set; } = new List<CommServeDiscussion>();
         public List<CommServeComment> comments { get; set; } = new List<CommServeComment>();
+        public List<CommServePendingEdit> pendingEdits { get; set; } = new List<CommServePendingEdit>();
+        /// <summary>The user info that the WOPI editor keeps for each user.</summary>
+        public Dictionary<int, string> wopiUserInfo { get; set; } = new Dictionary<int, string>();
 
         /// <summary>
         /// Adds the job under a new id.

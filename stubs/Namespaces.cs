@@ -23,5 +23,6 @@ namespace CVWebServiceCore.Handler { internal static class NamespaceMarker { } }
 namespace CVWebServiceCore.ManagedMsg { internal static class NamespaceMarker { } }
 namespace ObjMsg { internal static class NamespaceMarker { } }
 namespace AppMsg.Extensions { internal static class NamespaceMarker { } }
+namespace Microsoft.OData.Client { internal static class NamespaceMarker { } }
 namespace Syncfusion.Collections { internal static class NamespaceMarker { } }
 namespace Syncfusion.FileIO { internal static class NamespaceMarker { } }

@@ -4,6 +4,8 @@ namespace GALLANIX.Web.Business { }
 
 namespace GALLANIX.WebServer.Model.ViewModels { }
 
+namespace GALLANIX.WebServer.Models { }
+
 namespace GALLANIX.WebServer.Handlers.Edge.Helpers { }
 
 namespace GALLANIX.WebServer.Handlers.Extensions { }

@@ -703,12 +703,16 @@ namespace GALLANIX.WebServer.Handlers.Edge
             return MetaDataHandler.ToItemInfo(parent.target.basePath, FindLive(parent.target.store.id, fullPath));
         }
 
-        /// <summary>
-        /// Marks the item, its versions and everything under it as trashed; a root cannot go.
-        /// </summary>
         private GenericResp Delete(ItemScope scope, string scopeId, string fileId, string path)
         {
-            EdgeItem found = FindItem(scope, scopeId, fileId, path, null, true);
+            return DeleteItem(FindItem(scope, scopeId, fileId, path, null, true));
+        }
+
+        /// <summary>
+        /// Moves the item, its versions and everything under it to the trash; a root cannot go.
+        /// </summary>
+        public GenericResp DeleteItem(EdgeItem found)
+        {
             if (found.item.filePath == found.target.basePath)
             {
                 throw new HandlerException(HttpStatusCode.Forbidden, "The root of a store or of a share cannot be deleted.");
@@ -734,7 +738,14 @@ namespace GALLANIX.WebServer.Handlers.Edge
 
         private EdgeItemInfo Rename(ItemScope scope, string scopeId, string fileId, string path, string newName)
         {
-            EdgeItem found = FindItem(scope, scopeId, fileId, path, null, true);
+            return RenameItem(FindItem(scope, scopeId, fileId, path, null, true), newName);
+        }
+
+        /// <summary>
+        /// Gives the item a new name in its folder.
+        /// </summary>
+        public EdgeItemInfo RenameItem(EdgeItem found, string newName)
+        {
             string oldPath = found.item.filePath;
             return Relocate(found, oldPath.Substring(0, Math.Max(oldPath.LastIndexOf('\\'), 0)), EdgeIndexHelper.GetField(found.item, EdgeIndexFields.PARENT_GUID), newName);
         }
@@ -866,12 +877,19 @@ namespace GALLANIX.WebServer.Handlers.Edge
 
         private EdgeFileToken MintFileToken(string fileId, string keyFormat)
         {
-            EdgeItem found = FindItem(ItemScope.UserStores, null, fileId, null, null);
+            return MintFileToken(WebSessionInfo.UserId, FindItem(ItemScope.UserStores, null, fileId, null, null).item.documentId, keyFormat);
+        }
+
+        /// <summary>
+        /// A token bound to the user and the file, kept in the application cache until it expires.
+        /// </summary>
+        public EdgeFileToken MintFileToken(int userId, string fileId, string keyFormat)
+        {
             EdgeFileToken token = new EdgeFileToken
             {
                 token = Guid.NewGuid().ToString("N"),
-                userId = WebSessionInfo.UserId,
-                fileId = found.item.documentId,
+                userId = userId,
+                fileId = fileId,
                 expiryTime = DateTimeOffset.UtcNow.ToUnixTimeSeconds() + FileTokenSeconds
             };
             Services.GetRequiredService<IApplicationCacheService>().Set(string.Format(keyFormat, token.token), token, FileTokenSeconds);

@@ -100,8 +100,8 @@ namespace GALLANIX.WebServer.Handlers.Edge.Helpers
         }
 
         /// <summary>
-        /// Finds the item at the path (relative to the store's root) and answers its full path,
-        /// its GUID and the share type of its store.
+        /// Finds the item at the path (relative to the store's root) and answers the full path of
+        /// the folder it is or lies in, its GUID and the share type of its store.
         /// </summary>
         public bool GetEdgeItemInfo(int subclientId, string path, int userId, string userName, out string webPath, out string documentId, out int shareType, bool excludeTrashed)
         {
@@ -117,7 +117,7 @@ namespace GALLANIX.WebServer.Handlers.Edge.Helpers
             {
                 return false;
             }
-            webPath = item.filePath;
+            webPath = GetField(item, EdgeIndexFields.IS_FOLDER) == "true" ? item.filePath : item.filePath.Substring(0, item.filePath.LastIndexOf('\\'));
             documentId = item.documentId;
             shareType = (int)(store.storeType == CommServeSubclient.FileSystem ? IndexingAgent.ShareType.DMDevice : IndexingAgent.ShareType.EdgeDrive);
             return true;
