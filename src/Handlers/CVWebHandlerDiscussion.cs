@@ -92,7 +92,7 @@ namespace GALLANIX.WebServer.Handlers
         /// </summary>
         public bool CanAccessEdgeFile(string fileGuid)
         {
-            return WebSessionInfo.UserId > 0 && CommServe.GetUserStores(WebSessionInfo.UserId).Any(s => FindLive(s.id, fileGuid) != null);
+            return WebSessionInfo.UserId > 0 && CommServe.GetUserStores(WebSessionInfo.UserId).Any(s => EdgeIndexHelper.FindLiveById(s.id, fileGuid) != null);
         }
 
         public bool IsOwnerOfShare(int shareId)
@@ -108,10 +108,13 @@ namespace GALLANIX.WebServer.Handlers
         {
             resp = new GenericResp { errorCode = 0, errorMessage = string.Empty };
             Edge.Helpers.ShareInfo shareInfo;
-            GResultItem item = new ShareHelper().GetShareInfoForShareId(shareId, out shareInfo) ? FindLive(shareInfo.subclientId, fileGuid) : null;
-            CommServeSubclient store = item == null ? null : CommServe.GetSubclient(shareInfo.subclientId);
-            string sharePath = store == null ? null : Helper.ToIndexPath(store.syncWebFolderId, shareInfo.sharePath);
-            if (item == null || (item.filePath != sharePath && !item.filePath.StartsWith(sharePath + "\\")))
+            int code;
+            string message;
+            GResultItem item = new ShareHelper().GetShareInfoForShareId(shareId, out shareInfo)
+                ? new Helper().GetItemFromEdgeDrive(fileGuid, null, new EdgeUserContext { subclientId = shareInfo.subclientId }, out code, out message,
+                    new CvEntitiesMsg.UserEntity { userId = shareInfo.userId }, Helper.ToIndexPath(CommServe.GetSubclient(shareInfo.subclientId).syncWebFolderId, shareInfo.sharePath))
+                : null;
+            if (item == null)
             {
                 resp = Common.Util.GetGenericErrorMessage(404, "The share or the item in it does not exist.");
                 return false;
@@ -547,11 +550,6 @@ namespace GALLANIX.WebServer.Handlers
         private bool IsEntityOwner(CommServeDiscussion discussion)
         {
             return discussion.entityType == ShareEntityType ? IsOwnerOfShare(discussion.shareId) : CanAccessEdgeFile(discussion.entityGuid);
-        }
-
-        private static GResultItem FindLive(int subclientId, string fileGuid)
-        {
-            return new EdgeIndexHelper().FindLatest(subclientId, EdgeIndexHelper.Filter(EdgeIndexFields.FILE_ID, fileGuid ?? string.Empty), EdgeIndexHelper.Filter(EdgeIndexFields.IS_TRASHED, "false"));
         }
 
         private CommServeDiscussion FindDiscussion(Func<CommServeDiscussion, bool> filter)

@@ -244,7 +244,7 @@ namespace GALLANIX.WebServer.Handlers
             CommServeJob job = CommServe.AddJob(new CommServeJob { ownerUserId = set.userId, status = CommServeJob.Running });
             string folder = Path.Combine(RestoreFolder, job.id.ToString());
             Directory.CreateDirectory(folder);
-            if (items.Count == 1 && EdgeIndexHelper.GetField(items[0].item, EdgeIndexFields.IS_FOLDER) != "true")
+            if (items.Count == 1 && !EdgeIndexHelper.IsFolder(items[0].item))
             {
                 job.outputPath = Path.Combine(folder, EdgeIndexHelper.GetField(items[0].item, EdgeIndexFields.FILE_NAME));
                 File.WriteAllBytes(job.outputPath, ReadBytes(items[0].item));
@@ -304,7 +304,7 @@ namespace GALLANIX.WebServer.Handlers
 
         private Stream Send(EdgeItem found)
         {
-            if (EdgeIndexHelper.GetField(found.item, EdgeIndexFields.IS_FOLDER) == "true")
+            if (EdgeIndexHelper.IsFolder(found.item))
             {
                 throw new HandlerException(HttpStatusCode.BadRequest, "A folder downloads through addDownLoadItems.");
             }
@@ -349,7 +349,7 @@ namespace GALLANIX.WebServer.Handlers
                 foreach (EdgeItem found in items)
                 {
                     string parentPath = found.item.filePath.Substring(0, found.item.filePath.LastIndexOf('\\') + 1);
-                    IEnumerable<GResultItem> files = EdgeIndexHelper.GetField(found.item, EdgeIndexFields.IS_FOLDER) != "true" ? new[] { found.item }
+                    IEnumerable<GResultItem> files = !EdgeIndexHelper.IsFolder(found.item) ? new[] { found.item }
                         : indexHelper.Find(found.target.store.id, EdgeIndexHelper.Filter(EdgeIndexFields.FULL_PATH, found.item.filePath + "\\*"), EdgeIndexHelper.Filter(EdgeIndexFields.IS_LATEST, "true"),
                             EdgeIndexHelper.Filter(EdgeIndexFields.IS_TRASHED, "false"), EdgeIndexHelper.Filter(EdgeIndexFields.IS_FOLDER, "false"));
                     foreach (GResultItem file in files)

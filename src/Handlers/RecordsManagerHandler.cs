@@ -185,7 +185,7 @@ namespace GALLANIX.WebServer.Handlers
             return folders.Select(f =>
             {
                 EdgeItem found = new CVWebHandlerDrive().FindItem(ItemScope.UserStores, null, f.fileId, f.fileId == null ? f.path : null, null);
-                if (EdgeIndexHelper.GetField(found.item, EdgeIndexFields.IS_FOLDER) != "true")
+                if (!EdgeIndexHelper.IsFolder(found.item))
                 {
                     throw new HandlerException(HttpStatusCode.BadRequest, $"[{found.ApiPath}] is not a folder.");
                 }

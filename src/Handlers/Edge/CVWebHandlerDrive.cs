@@ -237,11 +237,10 @@ namespace GALLANIX.WebServer.Handlers.Edge
             EdgeIndexHelper indexHelper = new EdgeIndexHelper();
             string folderPath = target.basePath;
             string parentGuid;
-            CVSearchGroup live = EdgeIndexHelper.Filter(EdgeIndexFields.IS_TRASHED, "false");
             // One commit at a time, so that folders and versions are not made twice.
             lock (Services.GetRequiredService<IndexServerStub.IndexServer>())
             {
-                parentGuid = indexHelper.FindLatest(store.id, EdgeIndexHelper.Filter(EdgeIndexFields.FULL_PATH, folderPath), live)?.documentId;
+                parentGuid = EdgeIndexHelper.FindLiveByPath(store.id, folderPath)?.documentId;
                 if (parentGuid == null)
                 {
                     return new SimpleUploadResponse { errorCode = EdgeErrorCodeConstants.EdgeDriveErrorCodes.InvalidUploadPath, errorMessage = "The upload folder does not exist." };
@@ -249,8 +248,8 @@ namespace GALLANIX.WebServer.Handlers.Edge
                 foreach (string segment in (parentPath ?? string.Empty).Split('/', '\\').Where(s => s.Length > 0))
                 {
                     folderPath += "\\" + segment;
-                    GResultItem folder = indexHelper.FindLatest(store.id, EdgeIndexHelper.Filter(EdgeIndexFields.FULL_PATH, folderPath), live);
-                    if (folder != null && EdgeIndexHelper.GetField(folder, EdgeIndexFields.IS_FOLDER) != "true")
+                    GResultItem folder = EdgeIndexHelper.FindLiveByPath(store.id, folderPath);
+                    if (folder != null && !EdgeIndexHelper.IsFolder(folder))
                     {
                         return new SimpleUploadResponse { errorCode = EdgeErrorCodeConstants.EdgeDriveErrorCodes.ExistingItemFound, errorMessage = "A file stands where a folder of the path should be." };
                     }
@@ -258,8 +257,8 @@ namespace GALLANIX.WebServer.Handlers.Edge
                 }
 
                 string fullPath = folderPath + "\\" + name;
-                GResultItem existing = indexHelper.FindLatest(store.id, EdgeIndexHelper.Filter(EdgeIndexFields.FULL_PATH, fullPath), live);
-                if (existing != null && EdgeIndexHelper.GetField(existing, EdgeIndexFields.IS_FOLDER) == "true")
+                GResultItem existing = EdgeIndexHelper.FindLiveByPath(store.id, fullPath);
+                if (existing != null && EdgeIndexHelper.IsFolder(existing))
                 {
                     return new SimpleUploadResponse { errorCode = EdgeErrorCodeConstants.EdgeDriveErrorCodes.ExistingItemFound, errorMessage = "A folder stands at the file's path." };
                 }

@@ -362,16 +362,15 @@ namespace GALLANIX.WebServer.Handlers.Edge
             }
             foreach (string fileId in operation == TrashOperation.Empty ? new List<string>() : req?.fileIds ?? new List<string>())
             {
-                CommServeSubclient store = stores.FirstOrDefault(s => indexHelper.FindLatest(s.id, EdgeIndexHelper.Filter(EdgeIndexFields.FILE_ID, fileId), trashed) != null)
+                GResultItem item = null;
+                CommServeSubclient store = stores.FirstOrDefault(s => (item = indexHelper.FindLatest(s.id, EdgeIndexHelper.Filter(EdgeIndexFields.FILE_ID, fileId), trashed)) != null)
                     ?? throw new HandlerException(HttpStatusCode.NotFound, $"Item [{fileId}] is not in the trash.");
-                GResultItem item = indexHelper.FindLatest(store.id, EdgeIndexHelper.Filter(EdgeIndexFields.FILE_ID, fileId), trashed);
                 if (operation == TrashOperation.Delete)
                 {
                     RemoveDocuments(store.id, Subtree(store.id, item, trashed));
                     continue;
                 }
-                string parentPath = item.filePath.Substring(0, item.filePath.LastIndexOf('\\'));
-                if (FindLive(store.id, item.filePath) != null || FindLive(store.id, parentPath) == null)
+                if (EdgeIndexHelper.FindLiveByPath(store.id, item.filePath) != null || EdgeIndexHelper.FindLiveByPath(store.id, Helper.ToParentPath(item.filePath)) == null)
                 {
                     throw new HandlerException(HttpStatusCode.Conflict, $"Item [{fileId}] cannot be recovered: its path is taken or its folder is not there.");
                 }
@@ -686,7 +685,7 @@ namespace GALLANIX.WebServer.Handlers.Edge
         private EdgeItemInfo CreateFolderIn(EdgeItem parent, string name)
         {
             CheckName(name);
-            if (!IsFolder(parent.item))
+            if (!EdgeIndexHelper.IsFolder(parent.item))
             {
                 throw new HandlerException(HttpStatusCode.BadRequest, "Folders are created in folders.");
             }
@@ -694,13 +693,13 @@ namespace GALLANIX.WebServer.Handlers.Edge
             string fullPath = parent.item.filePath + "\\" + name;
             lock (Services.GetRequiredService<IndexServerStub.IndexServer>())
             {
-                if (FindLive(parent.target.store.id, fullPath) != null)
+                if (EdgeIndexHelper.FindLiveByPath(parent.target.store.id, fullPath) != null)
                 {
                     throw new HandlerException(HttpStatusCode.Conflict, $"An item named [{name}] is already there.");
                 }
                 indexHelper.AddFolder(parent.target.store, fullPath, name, parent.item.documentId);
             }
-            return MetaDataHandler.ToItemInfo(parent.target.basePath, FindLive(parent.target.store.id, fullPath));
+            return MetaDataHandler.ToItemInfo(parent.target.basePath, EdgeIndexHelper.FindLiveByPath(parent.target.store.id, fullPath));
         }
 
         private GenericResp Delete(ItemScope scope, string scopeId, string fileId, string path)
@@ -729,7 +728,7 @@ namespace GALLANIX.WebServer.Handlers.Edge
             }
             EdgeItem found = FindItem(scope, scopeId, fileId, fileId == null ? request.path : null, null, true);
             EdgeItem destination = FindItem(scope, scopeId, null, request.destinationPath, null, true);
-            if (destination.target.store.id != found.target.store.id || !IsFolder(destination.item))
+            if (destination.target.store.id != found.target.store.id || !EdgeIndexHelper.IsFolder(destination.item))
             {
                 throw new HandlerException(HttpStatusCode.BadRequest, "Items move into a folder of the same store.");
             }
@@ -746,8 +745,7 @@ namespace GALLANIX.WebServer.Handlers.Edge
         /// </summary>
         public EdgeItemInfo RenameItem(EdgeItem found, string newName)
         {
-            string oldPath = found.item.filePath;
-            return Relocate(found, oldPath.Substring(0, Math.Max(oldPath.LastIndexOf('\\'), 0)), EdgeIndexHelper.GetField(found.item, EdgeIndexFields.PARENT_GUID), newName);
+            return Relocate(found, Helper.ToParentPath(found.item.filePath), EdgeIndexHelper.GetField(found.item, EdgeIndexFields.PARENT_GUID), newName);
         }
 
         /// <summary>
@@ -770,7 +768,7 @@ namespace GALLANIX.WebServer.Handlers.Edge
             }
             lock (Services.GetRequiredService<IndexServerStub.IndexServer>())
             {
-                GResultItem taken = FindLive(store.id, newPath);
+                GResultItem taken = EdgeIndexHelper.FindLiveByPath(store.id, newPath);
                 if (taken != null && taken.documentId != found.item.documentId)
                 {
                     throw new HandlerException(HttpStatusCode.Conflict, $"An item named [{newName}] is already there.");
@@ -788,7 +786,7 @@ namespace GALLANIX.WebServer.Handlers.Edge
                     share.path = Helper.ToApiPath(root, newPath) + share.path.Substring(oldApiPath.Length);
                 }
             }
-            return MetaDataHandler.ToItemInfo(found.target.basePath, FindLive(store.id, newPath));
+            return MetaDataHandler.ToItemInfo(found.target.basePath, EdgeIndexHelper.FindLiveByPath(store.id, newPath));
         }
 
         /// <summary>
@@ -840,19 +838,6 @@ namespace GALLANIX.WebServer.Handlers.Edge
                 key.nameValues.Add(Field(EdgeIndexFields.VERSION_ID, versionId));
             }
             return key;
-        }
-
-        /// <summary>
-        /// The latest version of the item at the full path that is not trashed, or null.
-        /// </summary>
-        private static GResultItem FindLive(int subclientId, string fullPath)
-        {
-            return new EdgeIndexHelper().FindLatest(subclientId, EdgeIndexHelper.Filter(EdgeIndexFields.FULL_PATH, fullPath), EdgeIndexHelper.Filter(EdgeIndexFields.IS_TRASHED, "false"));
-        }
-
-        private static bool IsFolder(GResultItem item)
-        {
-            return EdgeIndexHelper.GetField(item, EdgeIndexFields.IS_FOLDER) == "true";
         }
 
         private static void CheckName(string name)

@@ -128,10 +128,10 @@ namespace GALLANIX.WebServer.Handlers.Edge
             {
                 throw new HandlerException(HttpStatusCode.Unauthorized, "The access token is for another file.");
             }
-            EdgeIndexHelper indexHelper = new EdgeIndexHelper();
-            CommServeSubclient store = CommServe.GetUserStores(token.userId).FirstOrDefault(s => FindLive(s.id, fileId) != null)
+            GResultItem item = null;
+            CommServeSubclient store = CommServe.GetUserStores(token.userId).FirstOrDefault(s => (item = EdgeIndexHelper.FindLiveById(s.id, fileId)) != null)
                 ?? throw new HandlerException(HttpStatusCode.NotFound, $"File [{fileId}] does not exist.");
-            file = new EdgeItem { target = new UploadTarget { store = store, basePath = store.syncWebFolderId.ToString() }, item = FindLive(store.id, fileId) };
+            file = new EdgeItem { target = new UploadTarget { store = store, basePath = store.syncWebFolderId.ToString() }, item = item };
         }
 
         /// <summary>
@@ -175,17 +175,17 @@ namespace GALLANIX.WebServer.Handlers.Edge
             {
                 string baseName = suggested.StartsWith(".") ? Path.GetFileNameWithoutExtension(Field(EdgeIndexFields.FILE_NAME)) + suggested : suggested;
                 name = baseName;
-                for (int i = 1; FindLiveAtPath(file.target.store.id, ParentPath() + "\\" + name) != null; i++)
+                for (int i = 1; EdgeIndexHelper.FindLiveByPath(file.target.store.id, ParentPath() + "\\" + name) != null; i++)
                 {
                     name = Path.GetFileNameWithoutExtension(baseName) + " (" + i + ")" + Path.GetExtension(baseName);
                 }
             }
-            else if (FindLiveAtPath(file.target.store.id, ParentPath() + "\\" + name) != null && !string.Equals(RequestHeader(OverwriteRelativeTargetHeader), "true", StringComparison.OrdinalIgnoreCase))
+            else if (EdgeIndexHelper.FindLiveByPath(file.target.store.id, ParentPath() + "\\" + name) != null && !string.Equals(RequestHeader(OverwriteRelativeTargetHeader), "true", StringComparison.OrdinalIgnoreCase))
             {
                 throw Conflict(string.Empty, $"[{name}] is taken.");
             }
             Commit(name, data);
-            GResultItem saved = FindLiveAtPath(file.target.store.id, ParentPath() + "\\" + name);
+            GResultItem saved = EdgeIndexHelper.FindLiveByPath(file.target.store.id, ParentPath() + "\\" + name);
             EdgeFileToken newToken = new CVWebHandlerDrive().MintFileToken(token.userId, saved.documentId, CVWebHandlerDrive.WopiFileTokenKey);
             return new WopiFileName { Name = name, Url = $"{AppConf.getMasterWebserverUrl()}/wopi/files/{saved.documentId}?access_token={newToken.token}" };
         }
@@ -308,7 +308,7 @@ namespace GALLANIX.WebServer.Handlers.Edge
 
         private string ParentPath()
         {
-            return file.item.filePath.Substring(0, file.item.filePath.LastIndexOf('\\'));
+            return Helper.ToParentPath(file.item.filePath);
         }
 
         private string CurrentLock()
@@ -382,16 +382,6 @@ namespace GALLANIX.WebServer.Handlers.Edge
 #pragma warning disable SYSLIB0001
             return value == null ? null : Encoding.UTF7.GetString(Encoding.ASCII.GetBytes(value));
 #pragma warning restore SYSLIB0001
-        }
-
-        private static GResultItem FindLive(int subclientId, string fileId)
-        {
-            return new EdgeIndexHelper().FindLatest(subclientId, EdgeIndexHelper.Filter(EdgeIndexFields.FILE_ID, fileId), EdgeIndexHelper.Filter(EdgeIndexFields.IS_TRASHED, "false"));
-        }
-
-        private static GResultItem FindLiveAtPath(int subclientId, string fullPath)
-        {
-            return new EdgeIndexHelper().FindLatest(subclientId, EdgeIndexHelper.Filter(EdgeIndexFields.FULL_PATH, fullPath), EdgeIndexHelper.Filter(EdgeIndexFields.IS_TRASHED, "false"));
         }
 
         private static GenericResp Success()

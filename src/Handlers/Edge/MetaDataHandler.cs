@@ -508,7 +508,7 @@ namespace GALLANIX.WebServer.Handlers.Edge
                 name = EdgeIndexHelper.GetField(item, EdgeIndexFields.FILE_NAME),
                 path = Helper.ToApiPath(basePath, item.filePath),
                 parentId = EdgeIndexHelper.GetField(item, EdgeIndexFields.PARENT_GUID),
-                isFolder = EdgeIndexHelper.GetField(item, EdgeIndexFields.IS_FOLDER) == "true",
+                isFolder = EdgeIndexHelper.IsFolder(item),
                 size = size,
                 modifiedTime = modifiedTime,
                 tags = EdgeIndexHelper.GetValues(item, EdgeIndexFields.TAGS),

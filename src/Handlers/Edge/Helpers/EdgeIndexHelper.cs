@@ -117,7 +117,7 @@ namespace GALLANIX.WebServer.Handlers.Edge.Helpers
             {
                 return false;
             }
-            webPath = GetField(item, EdgeIndexFields.IS_FOLDER) == "true" ? item.filePath : item.filePath.Substring(0, item.filePath.LastIndexOf('\\'));
+            webPath = IsFolder(item) ? item.filePath : Helper.ToParentPath(item.filePath);
             documentId = item.documentId;
             shareType = (int)(store.storeType == CommServeSubclient.FileSystem ? IndexingAgent.ShareType.DMDevice : IndexingAgent.ShareType.EdgeDrive);
             return true;
@@ -169,6 +169,22 @@ namespace GALLANIX.WebServer.Handlers.Edge.Helpers
         }
 
         /// <summary>
+        /// The latest version of the store's item with the GUID that is not trashed, or null.
+        /// </summary>
+        public static GResultItem FindLiveById(int subclientId, string fileId)
+        {
+            return new EdgeIndexHelper().FindLatest(subclientId, Filter(EdgeIndexFields.FILE_ID, fileId ?? string.Empty), Filter(EdgeIndexFields.IS_TRASHED, "false"));
+        }
+
+        /// <summary>
+        /// The latest version of the store's item at the full path that is not trashed, or null.
+        /// </summary>
+        public static GResultItem FindLiveByPath(int subclientId, string fullPath)
+        {
+            return new EdgeIndexHelper().FindLatest(subclientId, Filter(EdgeIndexFields.FULL_PATH, fullPath), Filter(EdgeIndexFields.IS_TRASHED, "false"));
+        }
+
+        /// <summary>
         /// The store's documents that pass all the filters.
         /// </summary>
         public List<GResultItem> Find(int subclientId, params CVSearchGroup[] filters)
@@ -200,6 +216,14 @@ namespace GALLANIX.WebServer.Handlers.Edge.Helpers
         {
             FieldValue found = item.fields.FirstOrDefault(f => f.field == field);
             return found == null || found.fieldValues.values.Count == 0 ? string.Empty : found.fieldValues.values[0];
+        }
+
+        /// <summary>
+        /// True when the document is a folder's.
+        /// </summary>
+        public static bool IsFolder(GResultItem item)
+        {
+            return GetField(item, EdgeIndexFields.IS_FOLDER) == "true";
         }
 
         /// <summary>

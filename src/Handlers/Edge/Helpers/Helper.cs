@@ -159,6 +159,14 @@ namespace GALLANIX.WebServer.Handlers.Edge.Helpers
         }
 
         /// <summary>
+        /// The full index path of the folder that the full path lies in (empty for a root).
+        /// </summary>
+        public static string ToParentPath(string fullPath)
+        {
+            return fullPath.Substring(0, Math.Max(fullPath.LastIndexOf('\\'), 0));
+        }
+
+        /// <summary>
         /// The API path (/a/b.txt) of a full index path below the given base path.
         /// </summary>
         public static string ToApiPath(string basePath, string fullPath)
