@@ -8,6 +8,8 @@ namespace GALLANIX.WebServer.Handlers
     /// </summary>
     public class CVUser : CVWebHandlerBase
     {
+        #region Public Method(s)
+
         /// <summary>
         /// The first admin's id, or 0.
         /// </summary>
@@ -29,6 +31,8 @@ namespace GALLANIX.WebServer.Handlers
         {
             email = CommServe.GetUser(userId)?.email ?? string.Empty;
         }
+
+        #endregion
     }
 
     /// <summary>
@@ -36,6 +40,8 @@ namespace GALLANIX.WebServer.Handlers
     /// </summary>
     public class CVJob : CVWebHandlerBase
     {
+        #region Public Method(s)
+
         /// <summary>
         /// Resumes the jobs; a job that cannot be resumed answers an error in its place of errors.
         /// </summary>
@@ -54,5 +60,7 @@ namespace GALLANIX.WebServer.Handlers
             }
             return response;
         }
+
+        #endregion
     }
 }

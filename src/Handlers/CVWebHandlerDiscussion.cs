@@ -25,6 +25,9 @@ namespace GALLANIX.WebServer.Handlers.Common
             SHARE = 7987
         }
 
+        /// <summary>
+        /// An answer that carries the error code and message.
+        /// </summary>
         public static GenericResp GetGenericErrorMessage(int errorCode, string errorMessage)
         {
             return new GenericResp { errorCode = errorCode, errorMessage = errorMessage };
@@ -57,6 +60,9 @@ namespace GALLANIX.WebServer.Handlers
             return CommServe.GetSubclient(subclientId)?.clientId ?? 0;
         }
 
+        /// <summary>
+        /// True when the caller owns the client.
+        /// </summary>
         public bool IsOwnerOfClient(int clientId)
         {
             return WebSessionInfo.UserId > 0 && CommServe.GetClient(clientId)?.ownerUserId == WebSessionInfo.UserId;
@@ -95,6 +101,9 @@ namespace GALLANIX.WebServer.Handlers
             return WebSessionInfo.UserId > 0 && CommServe.GetUserStores(WebSessionInfo.UserId).Any(s => EdgeIndexHelper.FindLiveById(s.id, fileGuid) != null);
         }
 
+        /// <summary>
+        /// True when the caller owns the share.
+        /// </summary>
         public bool IsOwnerOfShare(int shareId)
         {
             return WebSessionInfo.UserId > 0 && CommServe.GetShare(shareId)?.ownerUserId == WebSessionInfo.UserId;
@@ -273,6 +282,9 @@ namespace GALLANIX.WebServer.Handlers
             return RetrieveComment(discussionId, commentId);
         }
 
+        /// <summary>
+        /// The comment of the discussion, without its replies.
+        /// </summary>
         public CommentOperationResp RetrieveComment(int discussionId, int commentId)
         {
             CommServeComment comment = FindComment(discussionId, commentId);
@@ -306,16 +318,25 @@ namespace GALLANIX.WebServer.Handlers
             return new CommentOperationResp { error = Success() };
         }
 
+        /// <summary>
+        /// Deletes a comment of the share's discussion.
+        /// </summary>
         public CommentOperationResp DeleteComment_Share(int shareId, int discussionId, int commentId)
         {
             return DeleteComment(discussionId, commentId);
         }
 
+        /// <summary>
+        /// Deletes a comment of the discussion of a file in the share.
+        /// </summary>
         public CommentOperationResp DeleteComment_ShareFile(int shareId, int discussionId, int commentId)
         {
             return DeleteComment(discussionId, commentId);
         }
 
+        /// <summary>
+        /// Deletes a comment of the discussion of a file in the store.
+        /// </summary>
         public CommentOperationResp DeleteComment_SubClient(int subclientId, int discussionId, int commentId)
         {
             return DeleteComment(discussionId, commentId);
@@ -386,12 +407,29 @@ namespace GALLANIX.WebServer.Handlers
         public DiscussionOperationResp CreateDiscussion_CommentsAPI(Discussion request)
         {
             int shareId = 0;
-            int refused = request == null ? 400 : request.entityType == ShareEntityType && !int.TryParse(request.entityGUID, out shareId) ? 400
-                : request.entityType == ShareEntityType ? (CanReachShare(shareId, true) ? 0 : 403) : EntityAccess(request.entityType, request.entityGUID, true);
-            return refused != 0 ? Fail(new DiscussionOperationResp(), refused, "The entity cannot be reached.")
-                : request.entityType == ShareEntityType ? CreateDiscussion_Share(shareId, request) : Create(FileEntityType, request.entityGUID, 0);
+            int refused = 400;
+            if (request != null && request.entityType != ShareEntityType)
+            {
+                refused = EntityAccess(request.entityType, request.entityGUID, true);
+            }
+            else if (request != null && int.TryParse(request.entityGUID, out shareId))
+            {
+                refused = CanReachShare(shareId, true) ? 0 : 403;
+            }
+            if (refused != 0)
+            {
+                return Fail(new DiscussionOperationResp(), refused, "The entity cannot be reached.");
+            }
+            if (request.entityType == ShareEntityType)
+            {
+                return CreateDiscussion_Share(shareId, request);
+            }
+            return Create(FileEntityType, request.entityGUID, 0);
         }
 
+        /// <summary>
+        /// The discussion, with its comments depth levels down, for a caller who may view its entity.
+        /// </summary>
         public DiscussionOperationResp GetDiscussion_CommentsAPI(string discussionId, string depth)
         {
             int levels, status = 0, page = 0, wantReply = 0;
@@ -405,46 +443,95 @@ namespace GALLANIX.WebServer.Handlers
             return RetriveDiscussion(id, levels, status, wantReply, page, sort);
         }
 
+        /// <summary>
+        /// Deletes the discussion, for a caller who may change its entity.
+        /// </summary>
         public DiscussionOperationResp DeleteDiscussion_CommentsAPI(string discussionId)
         {
             int id = DiscussionAccess(discussionId, true, out int refused);
             return refused != 0 ? Fail(new DiscussionOperationResp(), refused, "The discussion cannot be reached.") : DeleteDiscussion(id);
         }
 
+        /// <summary>
+        /// Adds a comment to the discussion, for a caller who may change its entity.
+        /// </summary>
         public CommentOperationResp AddComment_CommentsAPI(string discussionId, Comment comment)
         {
             int id = DiscussionAccess(discussionId, true, out int refused);
             return refused != 0 ? Fail(new CommentOperationResp(), refused, "The discussion cannot be reached.") : InsertComment(id, comment);
         }
 
+        /// <summary>
+        /// Changes the comment's content, for a caller who may change the discussion's entity.
+        /// </summary>
         public CommentOperationResp EditComment_CommentsAPI(string discussionId, string commentId, Comment comment)
         {
             int id = DiscussionAccess(discussionId, true, out int refused), comment_id;
-            return refused != 0 || !int.TryParse(commentId, out comment_id) ? Fail(new CommentOperationResp(), refused != 0 ? refused : 400, "The comment cannot be reached.")
-                : UpdateComment(id, comment_id, comment?.content);
+            if (!int.TryParse(commentId, out comment_id) && refused == 0)
+            {
+                refused = 400;
+            }
+            if (refused != 0)
+            {
+                return Fail(new CommentOperationResp(), refused, "The comment cannot be reached.");
+            }
+            return UpdateComment(id, comment_id, comment?.content);
         }
 
+        /// <summary>
+        /// The comment, for a caller who may view the discussion's entity.
+        /// </summary>
         public CommentOperationResp GetComment_CommentsAPI(string discussionId, string commentId)
         {
             int id = DiscussionAccess(discussionId, false, out int refused), comment_id;
-            return refused != 0 || !int.TryParse(commentId, out comment_id) ? Fail(new CommentOperationResp(), refused != 0 ? refused : 400, "The comment cannot be reached.")
-                : RetrieveComment(id, comment_id);
+            if (!int.TryParse(commentId, out comment_id) && refused == 0)
+            {
+                refused = 400;
+            }
+            if (refused != 0)
+            {
+                return Fail(new CommentOperationResp(), refused, "The comment cannot be reached.");
+            }
+            return RetrieveComment(id, comment_id);
         }
 
+        /// <summary>
+        /// Deletes the comment with its replies, for a caller who may change the discussion's entity.
+        /// </summary>
         public CommentOperationResp DeleteComment_CommentsAPI(string discussionId, string commentId)
         {
             int id = DiscussionAccess(discussionId, true, out int refused), comment_id;
-            return refused != 0 || !int.TryParse(commentId, out comment_id) ? Fail(new CommentOperationResp(), refused != 0 ? refused : 400, "The comment cannot be reached.")
-                : DeleteComment(id, comment_id);
+            if (!int.TryParse(commentId, out comment_id) && refused == 0)
+            {
+                refused = 400;
+            }
+            if (refused != 0)
+            {
+                return Fail(new CommentOperationResp(), refused, "The comment cannot be reached.");
+            }
+            return DeleteComment(id, comment_id);
         }
 
+        /// <summary>
+        /// The comment's replies as a tree, depth levels down, for a caller who may view the discussion's entity.
+        /// </summary>
         public CommentsOperationResp GetCommentTree_CommentsAPI(string discussionId, string commentId, string depth)
         {
             int id = DiscussionAccess(discussionId, false, out int refused), comment_id, levels;
-            return refused != 0 || !int.TryParse(commentId, out comment_id) || !int.TryParse(depth, out levels) ? Fail(new CommentsOperationResp(), refused != 0 ? refused : 400, "The comment cannot be reached.")
-                : RetrieveCommentTree(id, comment_id, levels);
+            if ((!int.TryParse(commentId, out comment_id) | !int.TryParse(depth, out levels)) && refused == 0)
+            {
+                refused = 400;
+            }
+            if (refused != 0)
+            {
+                return Fail(new CommentsOperationResp(), refused, "The comment cannot be reached.");
+            }
+            return RetrieveCommentTree(id, comment_id, levels);
         }
 
+        /// <summary>
+        /// The comment's replies as one flat list, as the request headers page, filter and sort them.
+        /// </summary>
         public CommentsOperationResp GetReplies_CommentsAPI(string discussionId, string commentId)
         {
             int status = 0, page = 0, depth = 0;
@@ -458,6 +545,9 @@ namespace GALLANIX.WebServer.Handlers
             return RetrieveReplies(id, comment_id, depth, status, page, sort);
         }
 
+        /// <summary>
+        /// A page of the discussion's comments, as the request headers page, filter and sort them.
+        /// </summary>
         public CommentsOperationResp GetComments_CommentsAPI(string discussionId)
         {
             int status = 0, page = 0, depth = 0;

@@ -119,7 +119,7 @@ namespace GALLANIX.WebServer.Handlers
             }
             HashSet<int> activated = CommServe.GetClients(c => (byUserId > 0 && c.activatedByUserId == byUserId) || (byUserGroupId > 0 && c.activatedByUserGroupId == byUserGroupId))
                 .Select(c => c.id).ToHashSet();
-            LapTopClientLstResp resp = ClientDb.APPGetLaptopClientList(new LapTopClientListReq { filter = new LapTopClientListFilter() }, string.Empty);
+            LapTopClientLstResp resp = ClientDb.APPGetLaptopClientList(new LapTopClientListReq { user = new UserEntity { userId = userId }, filter = new LapTopClientListFilter() }, string.Empty);
             resp.laptopClients = resp.laptopClients.Where(d => activated.Contains(d.client.clientId) && d.clientType == DeviceClientTypes[ClientListType.LAPTOPS]).ToList();
             return resp;
         }
@@ -130,8 +130,7 @@ namespace GALLANIX.WebServer.Handlers
 
         private bool CanSee(int userId, int ownerUserId)
         {
-            CommServeUser user = CommServe.GetUser(userId);
-            return user != null && (user.isAdmin || user.id == ownerUserId);
+            return CVClientDbContext.CanSee(CommServe, userId, ownerUserId);
         }
 
         private static Func<LaptopClientInfo, string> Field(string name)

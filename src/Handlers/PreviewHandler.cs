@@ -167,10 +167,10 @@ namespace GALLANIX.WebServer.Handlers
             }
             string text = Encoding.UTF8.GetString(new DownloadHandler().ReadBytes(found.item));
             bool html = returnType == 1;
-            string marked = html ? WebUtility.HtmlEncode(text) : text;
-            string wanted = html ? WebUtility.HtmlEncode(keyword ?? string.Empty) : keyword;
-            return string.IsNullOrEmpty(wanted) ? marked
-                : Regex.Replace(marked, Regex.Escape(wanted), m => html ? "<mark>" + m.Value + "</mark>" : "**" + m.Value + "**", RegexOptions.IgnoreCase);
+            Func<string, string> escape = piece => html ? WebUtility.HtmlEncode(piece) : piece;
+            return string.IsNullOrEmpty(keyword) ? escape(text)
+                : string.Concat(Regex.Split(text, "(" + Regex.Escape(keyword) + ")", RegexOptions.IgnoreCase)
+                    .Select((piece, i) => i % 2 == 0 ? escape(piece) : string.Format(html ? "<mark>{0}</mark>" : "**{0}**", escape(piece))));
         }
 
         #endregion

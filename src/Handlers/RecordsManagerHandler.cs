@@ -61,6 +61,7 @@ namespace GALLANIX.WebServer.Handlers
         /// </summary>
         public CustomPropertyInfo UpdateCustomProperty(int propertyId, UpdateCustomPropertyRequest customPropertyInfo)
         {
+            RequireUser();
             CustomPropertyInfo definition = GetDefinition(propertyId);
             lock (CommServe)
             {
@@ -77,6 +78,7 @@ namespace GALLANIX.WebServer.Handlers
         /// </summary>
         public GenericResp DeleteCustomProperty(int propertyId)
         {
+            RequireUser();
             CustomPropertyInfo definition = GetDefinition(propertyId);
             lock (CommServe)
             {

@@ -24,6 +24,8 @@ namespace GALLANIX.WebServer.Handlers
     /// </summary>
     public class UploadHandlerBase : CVWebHandlerBase
     {
+        #region Public Method(s)
+
         /// <summary>
         /// Stores the body's file where its descriptor says.
         /// </summary>
@@ -39,6 +41,10 @@ namespace GALLANIX.WebServer.Handlers
             UploadTarget target = GetTarget(descriptor, ref path);
             return new CVWebHandlerDrive().CommitUpload(target, descriptor.name, path, bytes, DateTimeOffset.UtcNow.ToUnixTimeSeconds());
         }
+
+        #endregion
+
+        #region Protected Method(s)
 
         /// <summary>
         /// Where the descriptor's file lands: the caller's drive.
@@ -64,6 +70,8 @@ namespace GALLANIX.WebServer.Handlers
                 return null;
             }
         }
+
+        #endregion
     }
 
     /// <summary>
@@ -78,10 +86,14 @@ namespace GALLANIX.WebServer.Handlers
     /// </summary>
     public class ShareUploadHandler : UploadHandlerBase
     {
+        #region Protected Method(s)
+
         protected override UploadTarget GetTarget(UploadDescriptor descriptor, ref string path)
         {
             return new CVWebHandlerDrive().GetShareTarget(descriptor.shareId);
         }
+
+        #endregion
     }
 
     /// <summary>
@@ -90,8 +102,14 @@ namespace GALLANIX.WebServer.Handlers
     /// </summary>
     public class CVUploadHandler : UploadHandlerBase
     {
+        #region Members
+
         public const string LMUploadKind = "LM";
         public const string LogStoreType = "CVFTPLogs";
+
+        #endregion
+
+        #region Public Method(s)
 
         public bool IsLMUpload(byte[] payload)
         {
@@ -100,10 +118,16 @@ namespace GALLANIX.WebServer.Handlers
             return descriptor != null && string.Equals(descriptor.kind, LMUploadKind, StringComparison.OrdinalIgnoreCase);
         }
 
+        #endregion
+
+        #region Protected Method(s)
+
         protected override UploadTarget GetTarget(UploadDescriptor descriptor, ref string path)
         {
             CommServeStub.CommServeSubclient store = new CVWebHandlerDrive().CreateEdgeDriveContentStore(LogStoreType);
             return new UploadTarget { store = store, basePath = store.syncWebFolderId.ToString() };
         }
+
+        #endregion
     }
 }

@@ -12,6 +12,8 @@ namespace GALLANIX.WebServer.Middleware
     /// </summary>
     public class CVExceptionFilter : IExceptionFilter
     {
+        #region Public Method(s)
+
         public void OnException(ExceptionContext context)
         {
             int statusCode;
@@ -32,5 +34,7 @@ namespace GALLANIX.WebServer.Middleware
             context.Result = new ObjectResult(new { errorCode, errorMessage = context.Exception.Message }) { StatusCode = statusCode, ContentTypes = { "application/json" } };
             context.ExceptionHandled = true;
         }
+
+        #endregion
     }
 }

@@ -11,14 +11,24 @@ namespace GALLANIX.WebServer.Middleware
     /// </summary>
     public class SignInMiddleware
     {
+        #region Members
+
         public const string AuthTokenHeader = "Authtoken";
 
         private readonly RequestDelegate next;
+
+        #endregion
+
+        #region Constructor(s)
 
         public SignInMiddleware(RequestDelegate next)
         {
             this.next = next;
         }
+
+        #endregion
+
+        #region Public Method(s)
 
         public async Task InvokeAsync(HttpContext context, CommServe commServe)
         {
@@ -36,5 +46,7 @@ namespace GALLANIX.WebServer.Middleware
             context.Items[typeof(WebSessionInfo)] = new WebSessionInfo(user, context.Request.Headers[WebSessionInfo.ShareTokenHeader].ToString());
             await next(context);
         }
+
+        #endregion
     }
 }

@@ -6,8 +6,6 @@ namespace GALLANIX.WebServer.Model.ViewModels { }
 
 namespace GALLANIX.WebServer.Models { }
 
-namespace GALLANIX.WebServer.Handlers.Edge.Helpers { }
-
 namespace GALLANIX.WebServer.Handlers.Extensions { }
 
 namespace GALLANIX.WebServer.Util { }

@@ -48,7 +48,8 @@ namespace GALLANIX.WebServer.Services
         /// <summary>
         /// The clients with any of the packages (package 0 matches none; with ifIncludeProxy the
         /// proxies match too), only those with packages installed when asked, or the one client by
-        /// id; an unknown id throws DB_DATA_NOT_PROVIDED.
+        /// id; an unknown id throws DB_DATA_NOT_PROVIDED. When the request names a user, only the
+        /// clients that the user may see: one by id that the user may not see throws DB_ACCESS.
         /// </summary>
         public GetServerClientResponse GetServerClientList(GetServerClientRequest request)
         {
@@ -56,6 +57,14 @@ namespace GALLANIX.WebServer.Services
             if (request.clientId > 0 && clients.Count == 0)
             {
                 throw new CVDBException(CVDBException.DBErrorType.DB_DATA_NOT_PROVIDED, $"Server [{request.clientId}] does not exist.");
+            }
+            if (request.user != null)
+            {
+                clients = clients.Where(c => CVClientDbContext.CanSee(commServe, request.user.userId, c.ownerUserId)).ToList();
+                if (request.clientId > 0 && clients.Count == 0)
+                {
+                    throw new CVDBException(CVDBException.DBErrorType.DB_ACCESS, $"The user may not see server [{request.clientId}].");
+                }
             }
             if (!string.IsNullOrEmpty(request.packageIds))
             {
@@ -92,10 +101,14 @@ namespace GALLANIX.WebServer.Services
 
         /// <summary>
         /// With DELETE_REPORT_SCHEDULE, removes the metrics report schedules of the commcell
-        /// commUniId and answers those removed.
+        /// commUniId and answers those removed; only an admin may, others get DB_ACCESS.
         /// </summary>
         public AlarmResponse AlrmAddEditAlarm(int userId, AlarmRequest request, int alarmId)
         {
+            if (commServe.GetUser(userId)?.isAdmin != true)
+            {
+                throw new CVDBException(CVDBException.DBErrorType.DB_ACCESS, "Only an admin removes metrics schedules.");
+            }
             if (request.action != AlarmAction.DELETE_REPORT_SCHEDULE)
             {
                 throw new CVDBException(CVDBException.DBErrorType.DB_ACCESS, $"Alarm action [{request.action}] is not supported.");
@@ -127,17 +140,28 @@ namespace GALLANIX.WebServer.Services
 
         /// <summary>
         /// The request's client (scope CSC_SELF_CLIENT) or all clients, less the kinds that the
-        /// filter leaves out, with the properties, content and schedules that it asks for.
+        /// filter leaves out and, when the request names a user, those that the user may not see,
+        /// with the properties, content and schedules that it asks for.
         /// </summary>
         public LapTopClientLstResp APPGetLaptopClientList(LapTopClientListReq request, string options)
         {
             LapTopClientListFilter filter = request.filter ?? new LapTopClientListFilter();
             int clientId = request.client == null ? 0 : request.client.clientId;
             List<CommServeClient> clients = commServe.GetClients(c => (request.scope != ClientScope.CSC_SELF_CLIENT || c.id == clientId)
+                && (request.user == null || CanSee(commServe, request.user.userId, c.ownerUserId))
                 && (filter.getFsLikeClients || c.clientType != FileSystemLikeType)
                 && (filter.getMailBoxClients || c.clientType != MailboxType)
                 && (filter.getSharePointClients || c.clientType != SharePointType));
             return new LapTopClientLstResp { laptopClients = clients.Select(c => ToClientInfo(c, filter)).ToList() };
+        }
+
+        /// <summary>
+        /// True when the user may see a client of the owner: an admin every client, another user their own.
+        /// </summary>
+        public static bool CanSee(CommServe commServe, int userId, int ownerUserId)
+        {
+            CommServeUser user = commServe.GetUser(userId);
+            return user != null && (user.isAdmin || user.id == ownerUserId);
         }
 
         private LaptopClientInfo ToClientInfo(CommServeClient client, LapTopClientListFilter filter)

@@ -157,10 +157,13 @@ namespace GALLANIX.WebServer.Tests
         public async Task SearchPreview_KeywordMarked()
         {
             JToken file = await Upload("hay.txt", "/searched-preview", "a <needle> in hay");
+            JToken notes = await Upload("notes.txt", "/searched-preview", "Bob's 39 notes");
 
             string html = await alice.GetStringAsync($"/GetSearchDocPreview?docid={file["fileId"]}&keyword=NEEDLE&returnType=1");
+            string number = await alice.GetStringAsync($"/GetSearchDocPreview?docid={notes["fileId"]}&keyword=39&returnType=1");
 
             Assert.Equal("a &lt;<mark>needle</mark>&gt; in hay", html);
+            Assert.Equal("Bob&#39;s <mark>39</mark> notes", number);
         }
 
         [Fact]

@@ -82,6 +82,20 @@ namespace GALLANIX.WebServer.Tests
         }
 
         [Fact]
+        public async Task Recover_TakesWhatHangsUnderTheItem_NotEarlierTrashAtItsPath()
+        {
+            JToken file = await Upload("f.txt", "/t");
+            await Send(HttpMethod.Post, "/drive/action/delete", new { path = "/t" });
+            JToken recreated = await Send(HttpMethod.Post, "/drive/action/createfolder", new { path = "/t" });
+            await Send(HttpMethod.Post, "/drive/action/delete", new { path = "/t" });
+
+            await Send(HttpMethod.Post, "/drive/trash/operation/recover", new { fileIds = new[] { recreated["fileId"] } });
+
+            Assert.Equal((string)recreated["fileId"], (string)(await Metadata("/t"))["fileId"]);
+            Assert.Equal(404, (int)(await Send(HttpMethod.Get, $"/drive/file/{file["fileId"]}"))["status"]);
+        }
+
+        [Fact]
         public async Task EmptyTrash_RemovesItemsForGood()
         {
             JToken file = await Upload("emptied.txt", "/emptied");

@@ -120,6 +120,16 @@ namespace GALLANIX.WebServer.Tests
         }
 
         [Fact]
+        public async Task NonAdmin_OthersServerAndScheduleRemovalRefused_OthersClientSummaryEmpty()
+        {
+            JToken summary = await Send(alice, HttpMethod.Post, "/Files/ClientDetials", new { clientId = 12 });
+
+            Assert.Equal(HttpStatusCode.Unauthorized, (await alice.GetAsync("/Server/24")).StatusCode);
+            Assert.Equal(HttpStatusCode.Unauthorized, (await alice.GetAsync("/Commcell/2/Task/WebReport")).StatusCode);
+            Assert.Empty(summary["laptopClients"]);
+        }
+
+        [Fact]
         public async Task MetricsSchedules_RemovedForCommcell()
         {
             JToken removed = await ServerFixture.Read(await admin.GetAsync("/Commcell/2/Task/WebReport"));

@@ -145,6 +145,7 @@ namespace GALLANIX.WebServer.Tests
             Assert.Equal(404, (int)(await Get(alice, "/drive/file/no-such-id"))["status"]);
             Assert.Equal(404, (int)(await Get(alice, "/drive/file/version/no-such-version"))["status"]);
             Assert.Equal(404, (int)(await Get(alice, "/drive/share/not-a-number/file/x"))["status"]);
+            Assert.Equal(404, (int)(await Get(anonymous, "/drive/publicshare/999999/action/metadata?path=/x"))["status"]);
         }
 
         [Fact]

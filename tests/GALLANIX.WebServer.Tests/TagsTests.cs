@@ -12,11 +12,13 @@ namespace GALLANIX.WebServer.Tests
     {
         private readonly HttpClient alice;
         private readonly HttpClient bob;
+        private readonly HttpClient anonymous;
 
         public TagsTests(ServerFixture server)
         {
             alice = server.Client(ServerFixture.Alice);
             bob = server.Client(ServerFixture.Bob);
+            anonymous = server.Client(null);
         }
 
         private Task<JToken> Send(HttpMethod method, string route, object body = null)
@@ -102,11 +104,15 @@ namespace GALLANIX.WebServer.Tests
             JToken forPdf = await Send(HttpMethod.Get, "/customproperty?fileExtension=pdf");
             await Send(HttpMethod.Put, $"/customproperty/{id}", new { name = "Team" });
             JToken updated = await Send(HttpMethod.Get, $"/customproperty?propertyId={id}");
+            JToken anonymousUpdate = await ServerFixture.Send(anonymous, HttpMethod.Put, $"/customproperty/{id}", new { name = "Anyone" });
+            JToken anonymousDelete = await ServerFixture.Send(anonymous, HttpMethod.Delete, $"/customproperty/{id}");
             await Send(HttpMethod.Delete, $"/customproperty/{id}");
 
             Assert.Contains(id, forDocx.Select(d => (int)d["propertyId"]));
             Assert.DoesNotContain(id, forPdf.Select(d => (int)d["propertyId"]));
             Assert.Equal("Team", (string)updated[0]["name"]);
+            Assert.Equal(401, (int)anonymousUpdate["status"]);
+            Assert.Equal(401, (int)anonymousDelete["status"]);
             Assert.Equal(404, (int)(await Send(HttpMethod.Get, $"/customproperty?propertyId={id}"))["status"]);
         }
 

@@ -302,7 +302,7 @@ namespace GALLANIX.WebServer.Handlers.Edge
             EdgeUserContext edgeContext = new EdgeUserContext();
             if (!edgeContext.initEdgeDriveInfo())
             {
-                throw new HandlerException(HttpStatusCode.Unauthorized, "Sign in to upload into the drive.");
+                throw new HandlerException(HttpStatusCode.Unauthorized, "Sign in to reach the drive and the content stores.");
             }
             CommServeSubclient store = CommServe.GetSubclient(edgeContext.subclientId);
             if (IsContentStoreRequest)
@@ -332,7 +332,7 @@ namespace GALLANIX.WebServer.Handlers.Edge
             bool isPublicShare = HttpContext.Request.Path.Value.IndexOf("/publicshare/", StringComparison.OrdinalIgnoreCase) >= 0;
             if (!new ShareHelper().CheckShareAccess(shareId, isPublicShare, needsEdit, out shareInfo, out errorCode, out errorMessage))
             {
-                bool needsUser = WebSessionInfo.UserId <= 0 && (!isPublicShare || (shareInfo.status & (int)ShareStatus.allowPublicAccessNoLogin) == 0);
+                bool needsUser = WebSessionInfo.UserId <= 0 && (!isPublicShare || shareInfo == null || (shareInfo.status & (int)ShareStatus.allowPublicAccessNoLogin) == 0);
                 throw new HandlerException(errorCode == EdgeErrorCodeConstants.REST_ERROR_CODES.ITEM_NOT_FOUND ? HttpStatusCode.NotFound
                     : needsUser ? HttpStatusCode.Unauthorized : HttpStatusCode.Forbidden, errorMessage);
             }

@@ -716,7 +716,7 @@ namespace GALLANIX.WebServer.Handlers.Edge
             {
                 throw new HandlerException(HttpStatusCode.Forbidden, "The root of a store or of a share cannot be deleted.");
             }
-            UpdateDocuments(found.target.store.id, Subtree(found.target.store.id, found.item), d => new[] { Field(EdgeIndexFields.IS_TRASHED, "true") });
+            UpdateDocuments(found.target.store.id, Subtree(found.target.store.id, found.item, EdgeIndexHelper.Filter(EdgeIndexFields.IS_TRASHED, "false")), d => new[] { Field(EdgeIndexFields.IS_TRASHED, "true") });
             return new GenericResp { errorMessage = string.Empty };
         }
 
@@ -773,7 +773,7 @@ namespace GALLANIX.WebServer.Handlers.Edge
                 {
                     throw new HandlerException(HttpStatusCode.Conflict, $"An item named [{newName}] is already there.");
                 }
-                UpdateDocuments(store.id, Subtree(store.id, found.item), d => d.documentId == found.item.documentId
+                UpdateDocuments(store.id, Subtree(store.id, found.item, EdgeIndexHelper.Filter(EdgeIndexFields.IS_TRASHED, "false")), d => d.documentId == found.item.documentId
                     ? new[] { Field(EdgeIndexFields.FULL_PATH, newPath), Field(EdgeIndexFields.FILE_NAME, newName), Field(EdgeIndexFields.PARENT_GUID, parentGuid) }
                     : new[] { Field(EdgeIndexFields.FULL_PATH, newPath + d.filePath.Substring(oldPath.Length)) });
             }
@@ -790,13 +790,21 @@ namespace GALLANIX.WebServer.Handlers.Edge
         }
 
         /// <summary>
-        /// The item's documents (all versions) and those of everything under it, that pass the filters.
+        /// The item's documents (all versions) and those of what hangs under it through the parent
+        /// ids (its children, theirs, ...), that pass the filters.
         /// </summary>
         private static List<GResultItem> Subtree(int subclientId, GResultItem item, params CVSearchGroup[] filters)
         {
             EdgeIndexHelper indexHelper = new EdgeIndexHelper();
-            return indexHelper.Find(subclientId, filters.Append(EdgeIndexHelper.Filter(EdgeIndexFields.FILE_ID, item.documentId)).ToArray())
-                .Concat(indexHelper.Find(subclientId, filters.Append(EdgeIndexHelper.Filter(EdgeIndexFields.FULL_PATH, item.filePath + "\\*")).ToArray())).ToList();
+            List<GResultItem> documents = new List<GResultItem>();
+            string field = EdgeIndexFields.FILE_ID;
+            for (string[] ids = { item.documentId }; ids.Length > 0; field = EdgeIndexFields.PARENT_GUID)
+            {
+                List<GResultItem> level = indexHelper.Find(subclientId, filters.Append(EdgeIndexHelper.Filter(field, ids)).ToArray());
+                documents.AddRange(level);
+                ids = level.Where(EdgeIndexHelper.IsFolder).Select(d => d.documentId).ToArray();
+            }
+            return documents;
         }
 
         /// <summary>

@@ -47,6 +47,9 @@ namespace GALLANIX.WebServer.Handlers.Edge
             return ListShares(filter.shareFolder?.syncWebFolderId ?? 0, filter.shareFolder?.syncWebFolderName, filter.shareType, req?.propertyLevel ?? ListPropertyLevels.listPropTypeNone, null);
         }
 
+        /// <summary>
+        /// The caller's shares, filtered by share id and type, at the property level named.
+        /// </summary>
         public GetSharedFoldersResp GetShares(int shareId, string shareType, string propertyLevel)
         {
             ListPropertyLevels level;
@@ -54,6 +57,9 @@ namespace GALLANIX.WebServer.Handlers.Edge
             return ListShares(shareId, null, shareType, level, null);
         }
 
+        /// <summary>
+        /// The caller's shares, filtered by share name and id.
+        /// </summary>
         public GetSharedFoldersResp GetShares(string shareFolderName, int shareFolderId, ListPropertyLevels propertyLevel)
         {
             return ListShares(shareFolderId, shareFolderName, null, propertyLevel, null);
@@ -126,6 +132,9 @@ namespace GALLANIX.WebServer.Handlers.Edge
             return new GenericResp();
         }
 
+        /// <summary>
+        /// Changes the properties of the share that the request names; only the owner.
+        /// </summary>
         public GenericResp UpdateShareProperties(UpdateSharedFolderReq req)
         {
             return UpdateShareProperties(req?.shareInfo?.shareFolder?.syncWebFolderId ?? 0, req);
@@ -141,6 +150,9 @@ namespace GALLANIX.WebServer.Handlers.Edge
             return new GenericResp();
         }
 
+        /// <summary>
+        /// Deletes the share that the request names; only the owner.
+        /// </summary>
         public GenericResp DeleteShare(DeleteSharedFolderReq req)
         {
             return DeleteShare(req?.shareFolder?.syncWebFolderId ?? 0);
@@ -165,6 +177,9 @@ namespace GALLANIX.WebServer.Handlers.Edge
             return new GenericResp();
         }
 
+        /// <summary>
+        /// Users drop out of the share that the request names.
+        /// </summary>
         public GenericResp ExcludeUsersFromShareFolder(ExcludeUsersFromShareFolderReq req)
         {
             return ExcludeUsersFromShareFolder(req?.shareFolder?.syncWebFolderId ?? 0, req);
@@ -189,6 +204,9 @@ namespace GALLANIX.WebServer.Handlers.Edge
             return new GenericResp();
         }
 
+        /// <summary>
+        /// Shares the share that the request names on with further users.
+        /// </summary>
         public GenericResp ReShareSharedFolder(ReShareSharedFolderReq req)
         {
             return ReShareSharedFolder(req?.shareFolder?.syncWebFolderId ?? 0, req);

@@ -12,14 +12,24 @@ namespace GALLANIX.WebServer.Middleware.CVCustomAttributes
     /// </summary>
     public class LogAttribute : ActionFilterAttribute
     {
+        #region Members
+
         private readonly bool logRequest;
         private readonly bool logResponse;
+
+        #endregion
+
+        #region Constructor(s)
 
         public LogAttribute(bool logRequest, bool logResponse)
         {
             this.logRequest = logRequest;
             this.logResponse = logResponse;
         }
+
+        #endregion
+
+        #region Public Method(s)
 
         public override void OnActionExecuting(ActionExecutingContext context)
         {
@@ -37,9 +47,15 @@ namespace GALLANIX.WebServer.Middleware.CVCustomAttributes
             }
         }
 
+        #endregion
+
+        #region Private Method(s)
+
         private static Logger GetLogger(FilterContext context)
         {
             return new Logger(context.HttpContext.RequestServices.GetRequiredService<ILoggerFactory>().CreateLogger(typeof(LogAttribute).FullName));
         }
+
+        #endregion
     }
 }

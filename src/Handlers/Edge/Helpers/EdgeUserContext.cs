@@ -7,6 +7,8 @@ namespace GALLANIX.WebServer.Handlers.Edge.Helpers
     /// </summary>
     public class EdgeUserContext : CVWebHandlerBase
     {
+        #region Members
+
         /// <summary>
         /// The name of every user's drive among the user's stores.
         /// </summary>
@@ -16,6 +18,10 @@ namespace GALLANIX.WebServer.Handlers.Edge.Helpers
         public int subclientId { get; set; }
         public int clientId { get; set; }
         public int syncWebFolderId { get; set; }
+
+        #endregion
+
+        #region Public Method(s)
 
         /// <summary>
         /// Finds or creates the signed-in user's drive; false for an anonymous caller.
@@ -41,5 +47,7 @@ namespace GALLANIX.WebServer.Handlers.Edge.Helpers
             syncWebFolderId = store.syncWebFolderId;
             new EdgeIndexHelper().EnsureRootFolder(store);
         }
+
+        #endregion
     }
 }

@@ -53,6 +53,8 @@ namespace GALLANIX.WebServer.Handlers.Edge.Helpers
     /// </summary>
     public class ShareHelper : CVWebHandlerBase
     {
+        #region Public Method(s)
+
         /// <summary>
         /// The share with the id; false when there is none. A share whose expiry has passed
         /// carries ShareStatus.expired.
@@ -126,5 +128,7 @@ namespace GALLANIX.WebServer.Handlers.Edge.Helpers
                 return needsEdit ? securityCheck.canEditShare(userId, 0, shareId) : securityCheck.canViewShare(userId, 0, shareId);
             }
         }
+
+        #endregion
     }
 }
