@@ -46,7 +46,7 @@ namespace GALLANIX.WebServer.Handlers
         #region Public Method(s)
 
         /// <summary>
-        /// The devices that the user may see (an admin: all; others: their own) of the request's
+        /// The devices that the request's user may see (an admin: all; others: their own) of its
         /// device types, filtered by owner, company and the cache filter parameters (fq, sort,
         /// start, limit).
         /// </summary>
@@ -55,7 +55,7 @@ namespace GALLANIX.WebServer.Handlers
             LapTopClientListFilter filter = req.filter;
             List<string> types = DeviceClientTypes.Where(t => filter.clientListType.HasFlag(t.Key)).Select(t => t.Value).ToList();
             IEnumerable<LaptopClientInfo> devices = ClientDb.APPGetLaptopClientList(req, string.Empty).laptopClients
-                .Where(d => types.Contains(d.clientType) && CanSee(userId, d.owner.userId)
+                .Where(d => types.Contains(d.clientType)
                     && (filter.userFilter == null || filter.userFilter.userId <= 0 || d.owner.userId == filter.userFilter.userId)
                     && (filter.provider == null || filter.provider.providerId < 0 || d.company.providerId == filter.provider.providerId));
 
@@ -87,11 +87,12 @@ namespace GALLANIX.WebServer.Handlers
             LapTopClientLstResp resp = ClientDb.APPGetLaptopClientList(new LapTopClientListReq
             {
                 scope = ClientScope.CSC_SELF_CLIENT,
+                user = new UserEntity { userId = WebSessionInfo.UserId },
                 client = new ClientEntity { clientId = deviceId },
                 filter = new LapTopClientListFilter { getAllProperties = true, getContent = true, getSchedules = true, getFsLikeClients = true, getMailBoxClients = true, getSharePointClients = true }
             }, string.Empty);
             LaptopClientInfo device = resp.laptopClients.FirstOrDefault();
-            if (device == null || !CanSee(WebSessionInfo.UserId, device.owner.userId))
+            if (device == null)
             {
                 return null;
             }
@@ -127,11 +128,6 @@ namespace GALLANIX.WebServer.Handlers
         #endregion
 
         #region Private Method(s)
-
-        private bool CanSee(int userId, int ownerUserId)
-        {
-            return CVClientDbContext.CanSee(CommServe, userId, ownerUserId);
-        }
 
         private static Func<LaptopClientInfo, string> Field(string name)
         {
