@@ -192,7 +192,7 @@ namespace GALLANIX.WebServer.Controllers
             {
                 Logger.Write(Severity.ERROR, ex, "GetComment_EdgeDrive");
                 operationResponse.error.errorCode = 500;
-                operationResponse.error.errorMessage = ex.Message + "\r\n" + ex.StackTrace; ;
+                operationResponse.error.errorMessage = "Error in retrieving comment";
             }
             if (operationResponse != null && operationResponse.iserrorSet && operationResponse.error.iserrorCodeSet && operationResponse.error.errorCode != 0)
             {
@@ -716,7 +716,7 @@ namespace GALLANIX.WebServer.Controllers
             {
                 Logger.Write(Severity.ERROR, ex, "GetComment_Share");
                 operationResponse.error.errorCode = 500;
-                operationResponse.error.errorMessage = ex.Message + "\r\n" + ex.StackTrace; ;
+                operationResponse.error.errorMessage = "Error in retrieving comment";
             }
             if (operationResponse != null && operationResponse.iserrorSet && operationResponse.error.iserrorCodeSet && operationResponse.error.errorCode != 0)
             {
@@ -1059,7 +1059,7 @@ namespace GALLANIX.WebServer.Controllers
             {
                 Logger.Write(Severity.ERROR, ex, "GetComment_ShareFile");
                 operationResponse.error.errorCode = 500;
-                operationResponse.error.errorMessage = ex.Message + "\r\n" + ex.StackTrace; ;
+                operationResponse.error.errorMessage = "Error in retrieving comment";
             }
             if (operationResponse != null && operationResponse.iserrorSet && operationResponse.error.iserrorCodeSet && operationResponse.error.errorCode != 0)
             {
@@ -1508,7 +1508,7 @@ namespace GALLANIX.WebServer.Controllers
             }
             else
             {
-                operationResponse.error.errorCode = 500;
+                operationResponse.error.errorCode = 400;
                 operationResponse.error.errorMessage = "Calling arguments are incorrect";
             }
 
@@ -1896,9 +1896,9 @@ namespace GALLANIX.WebServer.Controllers
             catch (Exception ex)
             {
                 operationResponse.error.errorCode = 500;
-                operationResponse.error.errorMessage = ex.Message + "\r\n" + ex.StackTrace;
+                operationResponse.error.errorMessage = "Error in retrieving comment";
 
-                Logger.Write(Severity.ERROR, operationResponse.error.errorMessage, "GetComment_SubClient");
+                Logger.Write(Severity.ERROR, ex.ToString(), "GetComment_SubClient");
             }
             
             if (operationResponse != null && operationResponse.iserrorSet && operationResponse.error.iserrorCodeSet && operationResponse.error.errorCode != 0)
@@ -2403,7 +2403,7 @@ namespace GALLANIX.WebServer.Controllers
                 Logger.Write(Severity.INFORMATION, "Hidden parameter depth is present, hence getting CommentTree", "GetCommentTree");
                 return Ok(new CVWebHandlerDiscussion().GetCommentTree_CommentsAPI(discussionId, commentId, depth));
             }
-            catch (Exception)
+            catch (ParameterException)
             {
                 Logger.Write(Severity.INFORMATION, "Hidden parameter depth is not present, hence getting Replies", "GetCommentTree");
                 return Ok(new CVWebHandlerDiscussion().GetReplies_CommentsAPI(discussionId, commentId));

@@ -119,9 +119,7 @@ namespace GALLANIX.WebServer.Controllers
         [HttpGet("contentstore/action/download/cache")]
         public IActionResult DownloadFileToCacheByPath([FromQuery] string path)
         {
-            // Routes the cache download to the completion check, passing the path where a download
-            // id is expected elsewhere.
-            return ProcessDownloadResponse(this.downloadHandler.IsDownloadComplete(path));
+            return ProcessDownloadResponse(this.downloadHandler.DownloadFileToCacheByPath(path));
         }
         #endregion
 

@@ -287,6 +287,9 @@ namespace GALLANIX.WebServer.Controllers
             catch (Exception ex)
             {
                 Logger.Write(Services.Severity.Error, ex, "GetNotificationANdAlertSubscriptionForShares");
+                httpErrorCode = (int)HttpStatusCode.InternalServerError;
+                response.error.errorCode = (int)HttpStatusCode.InternalServerError;
+                response.error.errorMessage = "Failed to get alert and notification subscriptions.";
             }
 
             return StatusCode(httpErrorCode, response);

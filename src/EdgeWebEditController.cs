@@ -185,6 +185,17 @@ namespace GALLANIX.WebServer.Controllers
                     return false;
                 }
 
+                // Check if user requested access as share user and the share is not shared with him.
+                using (EvExternalCppSharp.EvSecurityCheckManagedCppSharp objSecurity = new EvExternalCppSharp.EvSecurityCheckManagedCppSharp(CurrentLocaleId))
+                {
+                    if (!bIsPublicShare && LoggedInUserId != shareInfo.userId && !objSecurity.canViewShare(LoggedInUserId, 0, shareId))
+                    {
+                        msg = "User does not have access to this share.";
+                        Logger.Write(Severity.Error, msg, "ValidateFileEditRequest", 172);
+                        return false;
+                    }
+                }
+
                 // Share information
                 sharePath = shareInfo.sharePath;
                 shareOwner.userGUID = shareInfo.userGUID;

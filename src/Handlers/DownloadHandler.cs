@@ -207,6 +207,15 @@ namespace GALLANIX.WebServer.Handlers
         }
 
         /// <summary>
+        /// Zips the item at the path (on contentstore routes the path's first segment names the
+        /// store) into the restore folder, as AddDownLoadItems does.
+        /// </summary>
+        public DownloadStatus DownloadFileToCacheByPath(string path)
+        {
+            return AddDownLoadItems(new DownLoadReq { fileIds = new List<string> { Drive.FindItem(ItemScope.UserStores, "0", null, path, null).item.documentId } });
+        }
+
+        /// <summary>
         /// Whether the caller's zip is ready; an unknown id is 404.
         /// </summary>
         public DownloadStatus IsDownloadComplete(string downloadId)

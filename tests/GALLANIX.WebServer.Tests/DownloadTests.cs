@@ -93,8 +93,10 @@ namespace GALLANIX.WebServer.Tests
             JToken added = await ServerFixture.Send(alice, HttpMethod.Post, "/addDownLoadItems", new { fileIds = new[] { folder["fileId"] } });
             JToken status = await ServerFixture.Send(alice, HttpMethod.Get, $"/Download/{added["downloadId"]}/CompleteStatus");
             HttpResponseMessage zip = await alice.PostAsync($"/Download/{added["downloadId"]}?Type=zip", null);
+            JToken cached = await ServerFixture.Send(alice, HttpMethod.Get, "/contentstore/action/download/cache?path=/Drive/zipped/a.txt");
 
             Assert.True((bool)status["isComplete"]);
+            Assert.True((bool)cached["isComplete"]);
             using (ZipArchive archive = new ZipArchive(await zip.Content.ReadAsStreamAsync()))
             {
                 Assert.Equal(new[] { "zipped/a.txt", "zipped/sub/b.txt" }, archive.Entries.Select(e => e.FullName).OrderBy(n => n).ToArray());

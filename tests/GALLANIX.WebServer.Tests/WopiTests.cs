@@ -114,7 +114,7 @@ namespace GALLANIX.WebServer.Tests
         }
 
         [Fact]
-        public async Task PendingWebEdit_OwnFileAndPasswordShare()
+        public async Task PendingWebEdit_OwnFileAndPasswordShare_NonRecipientRefused()
         {
             (string fileId, string token) = await Minted("queued.txt");
             HttpClient bob = server.Client(ServerFixture.Bob);
@@ -128,11 +128,14 @@ namespace GALLANIX.WebServer.Tests
             HttpResponseMessage byBob = await bob.SendAsync(request);
             HttpRequestMessage wrong = new HttpRequestMessage(HttpMethod.Put, $"/WebEdit?fileId={fileId}&shareIdStr={shareId}");
             wrong.Headers.Add("Sharetoken", "wrong");
+            JToken open = await ServerFixture.Send(alice, HttpMethod.Put, "/ShareFolder", new { shareInfo = new { browseInfo = new { path = "/wopi" }, users = new[] { new { user = new { userName = "bob" }, permission = "view" } } } });
+            HttpResponseMessage byAdmin = await server.Client(ServerFixture.Admin).PutAsync($"/WebEdit?fileId={fileId}&shareIdStr={open["shareInfo"]["shareFolder"]["syncWebFolderId"]}", null);
 
             Assert.Equal("wopi\\queued.txt", Encoding.UTF8.GetString(System.Convert.FromBase64String((string)(await ServerFixture.Send(alice, HttpMethod.Get, "/WebEdit")).Single(p => (string)p["fileId"] == fileId)["filePath"])));
             Assert.Equal(HttpStatusCode.OK, byBob.StatusCode);
             Assert.Equal(shareId.ToString(), (string)(await ServerFixture.Send(bob, HttpMethod.Get, "/WebEdit")).Single(p => (string)p["fileId"] == fileId)["shareId"]);
             Assert.Equal(1000, (int)(await ServerFixture.Read(await bob.SendAsync(wrong)))["errorCode"]);
+            Assert.Equal(1000, (int)(await ServerFixture.Read(byAdmin))["errorCode"]);
         }
 
         [Fact]
