@@ -32,7 +32,7 @@ namespace GALLANIX.WebServer.Controllers
             string csGuid;
             WebSessionInfo.GetLoggedInUserInfo(out csGuid, out locId, out loginName);
             LoggedInUserId = locId;
-            CurrentLocaleId = (int)WebSessionInfo.LocaleId;
+            CurrentLocaleId = WebSessionInfo.LocaleId;
             LoggedInUserName = loginName;
             this.provider = provider;
         }

@@ -29,7 +29,7 @@ namespace GALLANIX.WebServer.Controllers
             string userName;
             WebSessionInfo.GetLoggedInUserInfo(out guid, out userId, out userName);
             LoggedInUserId = userId;
-            CurrentLocaleId = (int) WebSessionInfo.LocaleId;
+            CurrentLocaleId = WebSessionInfo.LocaleId;
             LoggedInUserName = userName;
             LoggedInUserGuid = guid;
             this.provider = provider;
@@ -302,7 +302,7 @@ namespace GALLANIX.WebServer.Controllers
             string edgeDriveRootGUID = string.Empty;
             try
             {
-                IApplicationCacheService cacheService = provider.GetService<IApplicationCacheService>(); ;
+                IApplicationCacheService cacheService = provider.GetService<IApplicationCacheService>();
                 string edgeDriveRootGUIDKey = string.Format(cacheService.CacheKey.EDGE_DRIVE_ROOT_GUID, LoggedInUserId);
                 if (!cacheService.TryGet(edgeDriveRootGUIDKey, out edgeDriveRootGUID) || string.IsNullOrEmpty(edgeDriveRootGUID))
                 {

@@ -53,7 +53,7 @@ namespace GALLANIX.WebServer.Controllers
             LoggedInUserId = userId;
             LoggedInUsername = username;
             ServiceProvider = provider;
-            CurrentLocaleId = (int)WebSessionInfo.LocaleId;
+            CurrentLocaleId = WebSessionInfo.LocaleId;
         }
         #endregion
         #region WebEdit

@@ -40,7 +40,7 @@ namespace GALLANIX.WebServer.Controllers
             WebSessionInfo.GetLoggedInUserInfo(out _, out userId, out username);
             LoggedInUserId = userId;
             LoggedInUsername = username;
-            CurrentLocaleId = (int)WebSessionInfo.LocaleId;
+            CurrentLocaleId = WebSessionInfo.LocaleId;
         }
 
         #region Servers

@@ -22,8 +22,7 @@ namespace GALLANIX.WebServer.Controllers
             WebSessionInfo.GetLoggedInUserInfo(out string UserGuidID, out int UserID, out string UserName);
             LoggedInUserId = UserID;
             LoggedInUsername = UserName;
-            // Stored as int via a cast from the session's locale value.
-            CurrentLocaleId = (int)WebSessionInfo.LocaleId;
+            CurrentLocaleId = WebSessionInfo.LocaleId;
         }
 
         /// <summary>

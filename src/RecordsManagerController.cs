@@ -85,7 +85,7 @@ namespace GALLANIX.WebServer.Controllers
                 throw new ParameterException("Request is mising required parameters", "DeleteRecord", 113);
             }
             // The user context is passed as null.
-            return Ok(this.handler.DeleteRecord(recordId, (EdgeUserContext)null));
+            return Ok(this.handler.DeleteRecord(recordId, null));
         }
     }
 }
