@@ -56,13 +56,12 @@ namespace GALLANIX.WebServer.Controllers
                 {
                     if (objHandlerDiscussion.CanAccessEdgeFile(fileGuid) && LoggedInUserId > 0)
                     {
-                        int nEntityType = 136;
                         int comment_status = 0;
                         int wantreply = 0;
                         int nCurrentPage = 0;
                         AppMsg.SortDirection objSortDir = AppMsg.SortDirection.DESCENDING;
                         objHandlerDiscussion.GetCommentAPIHeaders(ref comment_status, ref nCurrentPage, ref wantreply, ref objSortDir);
-                        operationResponse = objHandlerDiscussion.GetDiscussionByEntity(nEntityType, fileGuid, iDepth, comment_status, wantreply, nCurrentPage, objSortDir);
+                        operationResponse = objHandlerDiscussion.GetDiscussionByEntity(CVWebHandlerDiscussion.FileEntityType, fileGuid, iDepth, comment_status, wantreply, nCurrentPage, objSortDir);
                     }
                     else
                     {
@@ -585,7 +584,6 @@ namespace GALLANIX.WebServer.Controllers
                     {
                         if (objSecurity.canViewShare(LoggedInUserId, (int)GALLANIX.WebServer.Handlers.Common.Util.CV_ATYPE.SHARE, iShareId) && LoggedInUserId > 0)
                         {
-                            int nEntityType = 7987;
                             int iCommentStatus = 0;
                             int nCurrentPage = 0;
                             int wantReply = 0;
@@ -594,7 +592,7 @@ namespace GALLANIX.WebServer.Controllers
                             if (!String.IsNullOrWhiteSpace(strFileGuid))
                             {
                                 objHandlerDiscussion.GetCommentAPIHeaders(ref iCommentStatus, ref nCurrentPage, ref wantReply, ref objSortDir);
-                                operationResponse = objHandlerDiscussion.GetDiscussionByEntity(nEntityType, strFileGuid, iPageSize, iCommentStatus, wantReply, nCurrentPage, objSortDir);
+                                operationResponse = objHandlerDiscussion.GetDiscussionByEntity(CVWebHandlerDiscussion.ShareEntityType, strFileGuid, iPageSize, iCommentStatus, wantReply, nCurrentPage, objSortDir);
                             }
                             else
                             {
@@ -855,13 +853,12 @@ namespace GALLANIX.WebServer.Controllers
                     {
                         if (objSecurity.canViewShare(LoggedInUserId, (int)GALLANIX.WebServer.Handlers.Common.Util.CV_ATYPE.SHARE, iShareId) && LoggedInUserId > 0)
                         {
-                            int nEntityType = 136;
                             int comment_status = 0;
                             int wantReply = 0;
                             int nCurrentPage = 0;
                             AppMsg.SortDirection objSortDir = AppMsg.SortDirection.DESCENDING;
                             objHandlerDiscussion.GetCommentAPIHeaders(ref comment_status, ref nCurrentPage,ref  wantReply, ref objSortDir);
-                            operationResponse = objHandlerDiscussion.GetDiscussionByEntity(nEntityType, fileGuid, iPageSize, comment_status, wantReply, nCurrentPage, objSortDir);
+                            operationResponse = objHandlerDiscussion.GetDiscussionByEntity(CVWebHandlerDiscussion.FileEntityType, fileGuid, iPageSize, comment_status, wantReply, nCurrentPage, objSortDir);
                         }
                         else
                         {
@@ -1762,13 +1759,12 @@ namespace GALLANIX.WebServer.Controllers
                     var cvClient = new CVClient();
                     if (cvClient.IsSubclientAccessible(iSubclientId) && LoggedInUserId > 0)
                     {
-                        int nEntityType = 136;
                         int comment_status = 0;
                         int wantReply = 0;
                         int nCurrentPage = 0;
                         AppMsg.SortDirection objSortDir = AppMsg.SortDirection.DESCENDING;
                         objHandlerDiscussion.GetCommentAPIHeaders(ref comment_status, ref nCurrentPage, ref wantReply, ref objSortDir);
-                        operationResponse = objHandlerDiscussion.GetDiscussionByEntity(nEntityType, fileGuid, iDepth, comment_status, wantReply, nCurrentPage, objSortDir);
+                        operationResponse = objHandlerDiscussion.GetDiscussionByEntity(CVWebHandlerDiscussion.FileEntityType, fileGuid, iDepth, comment_status, wantReply, nCurrentPage, objSortDir);
                     }
                     else
                     {
