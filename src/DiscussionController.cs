@@ -27,13 +27,8 @@ namespace GALLANIX.WebServer.Controllers
         public DiscussionController(IServiceProvider provider)
                 : base(provider)
         {
-            int locId = 0;
-            string loginName = null;
-            string csGuid;
-            WebSessionInfo.GetLoggedInUserInfo(out csGuid, out locId, out loginName);
-            LoggedInUserId = locId;
+            WebSessionInfo.GetLoggedInUserInfo(out _, out LoggedInUserId, out LoggedInUserName);
             CurrentLocaleId = WebSessionInfo.LocaleId;
-            LoggedInUserName = loginName;
             this.provider = provider;
         }
         #endregion

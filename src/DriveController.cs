@@ -24,14 +24,8 @@ namespace GALLANIX.WebServer.Controllers
 
         public DriveController(IServiceProvider provider) : base(provider)
         {
-            string guid;
-            int userId;
-            string userName;
-            WebSessionInfo.GetLoggedInUserInfo(out guid, out userId, out userName);
-            LoggedInUserId = userId;
+            WebSessionInfo.GetLoggedInUserInfo(out LoggedInUserGuid, out LoggedInUserId, out LoggedInUserName);
             CurrentLocaleId = WebSessionInfo.LocaleId;
-            LoggedInUserName = userName;
-            LoggedInUserGuid = guid;
             this.provider = provider;
         }
 

@@ -47,11 +47,7 @@ namespace GALLANIX.WebServer.Controllers
         {
             // User and locale are read once per controller instance, so each action sees the
             // session as it was when the request built the controller.
-            int userId;
-            string username;
-            WebSessionInfo.GetLoggedInUserInfo(out _, out userId, out username);
-            LoggedInUserId = userId;
-            LoggedInUsername = username;
+            WebSessionInfo.GetLoggedInUserInfo(out _, out LoggedInUserId, out LoggedInUsername);
             ServiceProvider = provider;
             CurrentLocaleId = WebSessionInfo.LocaleId;
         }

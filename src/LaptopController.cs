@@ -35,11 +35,7 @@ namespace GALLANIX.WebServer.Controllers
         // Constructor.
         public LaptopController(IServiceProvider provider) : base(provider)
         {
-            int userId;
-            string username;
-            WebSessionInfo.GetLoggedInUserInfo(out _, out userId, out username);
-            LoggedInUserId = userId;
-            LoggedInUsername = username;
+            WebSessionInfo.GetLoggedInUserInfo(out _, out LoggedInUserId, out LoggedInUsername);
             CurrentLocaleId = WebSessionInfo.LocaleId;
         }
 

@@ -19,9 +19,7 @@ namespace GALLANIX.WebServer.Controllers
         public MobileDeviceController(IServiceProvider provider) : base(provider)
         {
             // Reads the session before any action runs; the GUID output is discarded.
-            WebSessionInfo.GetLoggedInUserInfo(out string UserGuidID, out int UserID, out string UserName);
-            LoggedInUserId = UserID;
-            LoggedInUsername = UserName;
+            WebSessionInfo.GetLoggedInUserInfo(out _, out LoggedInUserId, out LoggedInUsername);
             CurrentLocaleId = WebSessionInfo.LocaleId;
         }
 

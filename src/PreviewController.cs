@@ -138,8 +138,7 @@ namespace GALLANIX.WebServer.Controllers
         [HttpPost("GetVariousPreview")]
         public IActionResult GetVariousPreview([FromBody]CVSearchFilter req)
         {
-            var response1 = this.previewHandler.GetVariousPreview(req);
-            return this.Ok(response1);
+            return this.Ok(this.previewHandler.GetVariousPreview(req));
         }
 
 
@@ -202,12 +201,9 @@ namespace GALLANIX.WebServer.Controllers
             int cloudId = this.GetConvertParameter<int>("cloudId", 0, nameof(GetSearchDocPreview));
 
             string response = previewHandler.GetSearchDocPreview(user, mode, docid, cloudId, keyword, replaceimg, returnType, attachmentId, apId, originalAttachment, cipreviewonly);
-            // Reads returnType a second time with the same default, so it always matches the value
-            // passed to the handler above.
-            var returnType1 = this.GetConvertParameter<int>("returnType", 0, nameof(GetSearchDocPreview));
             // A returnType of 1 returns HTML; any other value, including the default 0, returns
             // plain text.
-            if (returnType1 == 1)
+            if (returnType == 1)
             {
                 return this.Content(response, "text/html", Encoding.UTF8);
             }
