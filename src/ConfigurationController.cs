@@ -60,11 +60,11 @@ namespace GALLANIX.WebServer.Controllers
             string key = isEdgeDrive ? AppMsg.DAMConfigurationManager.EDGE_DRIVE_EXCLUDED_EXTENSIONS : AppMsg.DAMConfigurationManager.EXCLUDED_EXTENSIONS;
             // The cache key follows the same edge-drive switch as the config key, so drive and
             // normal upload exclusions are cached separately and never overwrite each other.
-            string eXWAcachekey = isEdgeDrive ? AppMsg.DAMConfigurationManager.EXCLUSIONS_FOR_EDGEDRIVE_UPLOAD : AppMsg.DAMConfigurationManager.EXCLUSIONS_FOR_UPLOAD;
+            string exclusionsCacheKey = isEdgeDrive ? AppMsg.DAMConfigurationManager.EXCLUSIONS_FOR_EDGEDRIVE_UPLOAD : AppMsg.DAMConfigurationManager.EXCLUSIONS_FOR_UPLOAD;
             try
             {
                 Object returnValue = null;
-                ApplicationCache.TryGet(eXWAcachekey, out returnValue);
+                ApplicationCache.TryGet(exclusionsCacheKey, out returnValue);
                 // A null from the cache means nothing is cached yet; an empty string is cached on
                 // purpose, so an empty list is not re-read from the global parameters on every
                 // call.
@@ -82,7 +82,7 @@ namespace GALLANIX.WebServer.Controllers
 
                     // Null is stored as empty so that the next lookup finds a cached value and
                     // skips the global parameter read until the short eviction expires.
-                    ApplicationCache.Set(eXWAcachekey, strExclusions ?? String.Empty, ApplicationCacheEvictionRule.Short);
+                    ApplicationCache.Set(exclusionsCacheKey, strExclusions ?? String.Empty, ApplicationCacheEvictionRule.Short);
                 }
                 else
                 {

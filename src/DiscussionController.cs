@@ -570,10 +570,10 @@ namespace GALLANIX.WebServer.Controllers
             operationResponse.error = new ApiMsg.GenericResp();
             try
             {
-                int iShareId = 0, iPageSize = 0;
-                string strPageSize = GetConvertParameter("depth", String.Empty);
+                int iShareId = 0, iDepth = 0;
+                string strDepth = GetConvertParameter("depth", String.Empty);
                 CVWebHandlerDiscussion objHandlerDiscussion = new CVWebHandlerDiscussion();
-                if (!String.IsNullOrWhiteSpace(shareId) && Int32.TryParse(shareId, out iShareId) && !String.IsNullOrWhiteSpace(strPageSize) && Int32.TryParse(strPageSize, out iPageSize))
+                if (!String.IsNullOrWhiteSpace(shareId) && Int32.TryParse(shareId, out iShareId) && !String.IsNullOrWhiteSpace(strDepth) && Int32.TryParse(strDepth, out iDepth))
                 {
                     using (EvExternalCppSharp.EvSecurityCheckManagedCppSharp objSecurity = new EvExternalCppSharp.EvSecurityCheckManagedCppSharp(CurrentLocaleId))
                     {
@@ -587,7 +587,7 @@ namespace GALLANIX.WebServer.Controllers
                             if (!String.IsNullOrWhiteSpace(strFileGuid))
                             {
                                 objHandlerDiscussion.GetCommentAPIHeaders(ref iCommentStatus, ref nCurrentPage, ref wantReply, ref objSortDir);
-                                operationResponse = objHandlerDiscussion.GetDiscussionByEntity(CVWebHandlerDiscussion.ShareEntityType, strFileGuid, iPageSize, iCommentStatus, wantReply, nCurrentPage, objSortDir);
+                                operationResponse = objHandlerDiscussion.GetDiscussionByEntity(CVWebHandlerDiscussion.ShareEntityType, strFileGuid, iDepth, iCommentStatus, wantReply, nCurrentPage, objSortDir);
                             }
                             else
                             {
@@ -840,9 +840,9 @@ namespace GALLANIX.WebServer.Controllers
             operationResponse.error = new ApiMsg.GenericResp();
             try
             {
-                string strPageSize = GetConvertParameter("depth", String.Empty);
-                int iShareId = 0, iPageSize = 0;
-                if (!String.IsNullOrWhiteSpace(shareId) && Int32.TryParse(shareId, out iShareId) && !String.IsNullOrWhiteSpace(strPageSize) && Int32.TryParse(strPageSize, out iPageSize) && !String.IsNullOrWhiteSpace(fileGuid))
+                string strDepth = GetConvertParameter("depth", String.Empty);
+                int iShareId = 0, iDepth = 0;
+                if (!String.IsNullOrWhiteSpace(shareId) && Int32.TryParse(shareId, out iShareId) && !String.IsNullOrWhiteSpace(strDepth) && Int32.TryParse(strDepth, out iDepth) && !String.IsNullOrWhiteSpace(fileGuid))
                 {
                     using (EvExternalCppSharp.EvSecurityCheckManagedCppSharp objSecurity = new EvExternalCppSharp.EvSecurityCheckManagedCppSharp(CurrentLocaleId))
                     {
@@ -853,7 +853,7 @@ namespace GALLANIX.WebServer.Controllers
                             int nCurrentPage = 0;
                             AppMsg.SortDirection objSortDir = AppMsg.SortDirection.DESCENDING;
                             objHandlerDiscussion.GetCommentAPIHeaders(ref comment_status, ref nCurrentPage,ref  wantReply, ref objSortDir);
-                            operationResponse = objHandlerDiscussion.GetDiscussionByEntity(CVWebHandlerDiscussion.FileEntityType, fileGuid, iPageSize, comment_status, wantReply, nCurrentPage, objSortDir);
+                            operationResponse = objHandlerDiscussion.GetDiscussionByEntity(CVWebHandlerDiscussion.FileEntityType, fileGuid, iDepth, comment_status, wantReply, nCurrentPage, objSortDir);
                         }
                         else
                         {

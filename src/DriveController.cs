@@ -176,9 +176,9 @@ namespace GALLANIX.WebServer.Controllers
 
                 if(searchResult != null && searchResult.facetResults != null && searchResult.facetResults.facetResult != null)
                 {
-                    List<int> trasClientId = searchResult.facetResults.facetResult.Select(x => int.Parse(x.stringParameter[0].name)).ToList();
+                    List<int> transClientIds = searchResult.facetResults.facetResult.Select(x => int.Parse(x.stringParameter[0].name)).ToList();
 
-                    List<CvEntitiesMsg.ClientEntity> clients = HttpContext.RequestServices.GetService<IShareDBContext>().GetClientInformation(trasClientId);
+                    List<CvEntitiesMsg.ClientEntity> clients = HttpContext.RequestServices.GetService<IShareDBContext>().GetClientInformation(transClientIds);
 
                     List<databrowseMsg.BrowseData> result = searchResult.facetResults.facetResult.Join(clients, f => f.stringParameter[0].name, c => c.clientId.ToString(),
                                 (f, c) => new databrowseMsg.BrowseData
@@ -685,7 +685,7 @@ namespace GALLANIX.WebServer.Controllers
 
                     int subClientId = helper.getSubclientforUser(LoggedInUserId);
 
-                    string cLientIDs = string.Join(",", req.transClientID.Select(c => c.ToString()));
+                    string clientIds = string.Join(",", req.transClientID.Select(c => c.ToString()));
 
                     // Unblacklist the client
                     if (req.action == ApiMsg.AuthorizeDeleteAction.Allow)
@@ -705,7 +705,7 @@ namespace GALLANIX.WebServer.Controllers
                             //Update cv_blacklist_drive table for the client
                             if (shareDBContext.blackListEdgeDriveClients(subClientId, req.transClientID, AppMsg.BlackListOperation.UnBlackList))
                             {
-                                Logger.Write(Services.Severity.Error, $"UnBlackList of Clients {cLientIDs} Successful", "AuthorizeDeletedItems");
+                                Logger.Write(Services.Severity.Error, $"UnBlackList of Clients {clientIds} Successful", "AuthorizeDeletedItems");
 
                                 //Start Sync Down
                                 int destinationClient = 0;
@@ -742,7 +742,7 @@ namespace GALLANIX.WebServer.Controllers
                             }
                             else
                             {
-                                throw new Exception($"UnBlackList of Clients {cLientIDs} on DB failed.");
+                                throw new Exception($"UnBlackList of Clients {clientIds} on DB failed.");
                             }
                         }
                         else
@@ -755,10 +755,10 @@ namespace GALLANIX.WebServer.Controllers
                         //Allow admin to authorize the request  through email
 
                         // Get Admin User
-                        string msgBodyTemplate = string.Empty;
+                        string msgTitle = string.Empty;
                         string msgBody = string.Empty;
                         string msgSubject = string.Empty;
-                        string emailSubjectTemplate = string.Empty;
+                        string emailMessageTemplate = string.Empty;
                         string userMailId = string.Empty;
 
                         int adminId;
@@ -771,26 +771,26 @@ namespace GALLANIX.WebServer.Controllers
 
                         // Get Login User Email ID
                         cvUser.GetUserEmail(LoggedInUserId, ref userMailId);
-                        emailSubjectTemplate = new CVWebHandlerBase().GetGlobalParam<string>("WebserverEmailMessageTemplate", emailSubjectTemplate, "AuthorizeDeletedItems");
+                        emailMessageTemplate = new CVWebHandlerBase().GetGlobalParam<string>("WebserverEmailMessageTemplate", emailMessageTemplate, "AuthorizeDeletedItems");
 
                         //Prepare the Email body and Subject
                         List<CvEntitiesMsg.ClientEntity> clients = shareDBContext.GetClientInformation(req.transClientID);
-                        string sndsm = String.Join(",", clients.Select(c => c.clientName));
+                        string clientNames = String.Join(",", clients.Select(c => c.clientName));
 
                         var paramObj = new AppMgrCppSharp.EVEventCppSharp();
-                        paramObj.push(sndsm);
+                        paramObj.push(clientNames);
                         paramObj.push(LoggedInUserName);
                         paramObj.evPrintf(587205570u, ref msgBody, 1024u, CurrentLocaleId);
 
-                        if (!string.IsNullOrEmpty(emailSubjectTemplate))
+                        if (!string.IsNullOrEmpty(emailMessageTemplate))
                         {
-                            msgBody = emailSubjectTemplate.Replace("$MESSAGE_CONTENT", msgBody);
+                            msgBody = emailMessageTemplate.Replace("$MESSAGE_CONTENT", msgBody);
                         }
 
-                        paramObj.evPrintf(587205569u, ref msgBodyTemplate, 1024u, CurrentLocaleId);
-                        msgBody = msgBody.Replace("$MESSAGE_TITLE", msgBodyTemplate);
+                        paramObj.evPrintf(587205569u, ref msgTitle, 1024u, CurrentLocaleId);
+                        msgBody = msgBody.Replace("$MESSAGE_TITLE", msgTitle);
                         msgBody = msgBody.Replace("$PROBLEM", string.Empty);
-                        paramObj.push(sndsm);
+                        paramObj.push(clientNames);
 
                         paramObj.evPrintf(587205568u, ref msgSubject, 1024u, CurrentLocaleId);
 
@@ -808,11 +808,11 @@ namespace GALLANIX.WebServer.Controllers
                             //Update cv_blacklist_drive with status and pending date
                             if (shareDBContext.blackListEdgeDriveClients(subClientId, req.transClientID, AppMsg.BlackListOperation.NotifyAdmin))
                             {
-                                Logger.Write(Services.Severity.Error, $"Status of the Sync Client {cLientIDs} updated to NOTIFYADMIN", "AuthorizeDeletedItems");
+                                Logger.Write(Services.Severity.Error, $"Status of the Sync Client {clientIds} updated to NOTIFYADMIN", "AuthorizeDeletedItems");
                             }
                             else
                             {
-                                throw new Exception($"Status update of Sync Client {cLientIDs} on DB failed.");
+                                throw new Exception($"Status update of Sync Client {clientIds} on DB failed.");
                             }
                         }
                     }
