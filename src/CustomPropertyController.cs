@@ -69,7 +69,7 @@ namespace GALLANIX.WebServer.Controllers
 
         [HttpPost("drive/properties")]
         [HttpPost("contentstore/properties")]
-        public IActionResult InsertCustomPropertiesShare([FromBody]CustomPropertiesReq propertiesReq)
+        public IActionResult InsertCustomProperties([FromBody]CustomPropertiesReq propertiesReq)
         {
             return Ok(customPropHandler.InsertCustomProperties(propertiesReq));
         }

@@ -116,7 +116,7 @@ namespace GALLANIX.WebServer.Controllers
                         int nCurrentPage = 0;
                         AppMsg.SortDirection objSortDir = AppMsg.SortDirection.DESCENDING;
                         objHandlerDiscussion.GetCommentAPIHeaders(ref comment_status, ref nCurrentPage, ref wantreply, ref objSortDir);
-                        operationResponse = objHandlerDiscussion.RetriveDiscussion(iDiscussionId, depthval, comment_status, wantreply, nCurrentPage, objSortDir);
+                        operationResponse = objHandlerDiscussion.RetrieveDiscussion(iDiscussionId, depthval, comment_status, wantreply, nCurrentPage, objSortDir);
                     }
                     else
                     {
@@ -1240,7 +1240,7 @@ namespace GALLANIX.WebServer.Controllers
                             int nCurrentPage = 0;
                             AppMsg.SortDirection objSortDir = AppMsg.SortDirection.DESCENDING;
                             objHandlerDiscussion.GetCommentAPIHeaders(ref comment_status, ref nCurrentPage,ref wantreply, ref objSortDir);
-                            operationResponse = objHandlerDiscussion.RetriveDiscussion(iDiscussionId, iDepth, comment_status,  wantreply, nCurrentPage, objSortDir);
+                            operationResponse = objHandlerDiscussion.RetrieveDiscussion(iDiscussionId, iDepth, comment_status,  wantreply, nCurrentPage, objSortDir);
                         }
                         else
                         {
@@ -1544,7 +1544,7 @@ namespace GALLANIX.WebServer.Controllers
                             int nCurrentPage = 0;
                             AppMsg.SortDirection objSortDir = AppMsg.SortDirection.DESCENDING;
                             objHandlerDiscussion.GetCommentAPIHeaders(ref comment_status, ref nCurrentPage, ref wantReply, ref objSortDir);
-                            operationResponse = objHandlerDiscussion.RetriveDiscussion(iDiscussionId, iDepth, comment_status,wantReply, nCurrentPage, objSortDir);
+                            operationResponse = objHandlerDiscussion.RetrieveDiscussion(iDiscussionId, iDepth, comment_status,wantReply, nCurrentPage, objSortDir);
                         }
                         else
                         {
@@ -2074,7 +2074,7 @@ namespace GALLANIX.WebServer.Controllers
                         int nCurrentPage = 0;
                         AppMsg.SortDirection objSortDir = AppMsg.SortDirection.DESCENDING;
                         objHandlerDiscussion.GetCommentAPIHeaders(ref comment_status, ref nCurrentPage, ref wantReply, ref objSortDir);
-                        operationResponse = objHandlerDiscussion.RetriveDiscussion(iDiscussionId, iDepth, comment_status, wantReply, nCurrentPage, objSortDir);
+                        operationResponse = objHandlerDiscussion.RetrieveDiscussion(iDiscussionId, iDepth, comment_status, wantReply, nCurrentPage, objSortDir);
                     }
                     else
                     {

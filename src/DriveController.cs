@@ -224,7 +224,7 @@ namespace GALLANIX.WebServer.Controllers
 
         [HttpPut]
         [Route("Drive/Share/Notification")]
-        public IActionResult AddNotificationANdAlertSubscriptionForShares([FromBody] ApiMsg.AddShareNotificationSubscriptionReq req)
+        public IActionResult AddNotificationAndAlertSubscriptionForShares([FromBody] ApiMsg.AddShareNotificationSubscriptionReq req)
         {
             int httpErrorCode = (int)HttpStatusCode.OK;
             ApiMsg.GenericResp response = new ApiMsg.GenericResp();
@@ -246,7 +246,7 @@ namespace GALLANIX.WebServer.Controllers
             }
             catch (Exception ex)
             {
-                Logger.Write(Services.Severity.Error, ex, "AddNotificationANdAlertSubscriptionForShares");
+                Logger.Write(Services.Severity.Error, ex, "AddNotificationAndAlertSubscriptionForShares");
                 httpErrorCode = (int)HttpStatusCode.InternalServerError;
                 response.errorCode = (int)HttpStatusCode.InternalServerError;
                 response.errorMessage = "Failed to add alert and notification subscriptions.";
@@ -257,7 +257,7 @@ namespace GALLANIX.WebServer.Controllers
 
         [HttpGet]
         [Route("Drive/Share/{ShareFolderId}/Notification")]
-        public IActionResult GetNotificationANdAlertSubscriptionForShares(int ShareFolderId)
+        public IActionResult GetNotificationAndAlertSubscriptionForShares(int ShareFolderId)
         {
             int httpErrorCode = (int)HttpStatusCode.OK;
             ApiMsg.GetShareNotificationSubscriptionResp response = new ApiMsg.GetShareNotificationSubscriptionResp
@@ -273,14 +273,14 @@ namespace GALLANIX.WebServer.Controllers
                 response = HttpContext.RequestServices.GetService<IShareDBContext>().GetNotificationAndAlertSubscriptionsForUserOnShare(ShareFolderId, CurrentLocaleId, LoggedInUserId);
                 if (response != null && response.error != null && response.error.errorCode != 0)
                 {
-                    Logger.Write(Services.Severity.Error, string.Format("Error occurred while getting subscription details. ErrorCode[{0}] ErrorMsg[{1}]", response.error.errorCode, response.error.errorMessage), "GetNotificationANdAlertSubscriptionForShares");
+                    Logger.Write(Services.Severity.Error, string.Format("Error occurred while getting subscription details. ErrorCode[{0}] ErrorMsg[{1}]", response.error.errorCode, response.error.errorMessage), "GetNotificationAndAlertSubscriptionForShares");
                     httpErrorCode = (int)HttpStatusCode.InternalServerError;
                 }
 
             }
             catch (Exception ex)
             {
-                Logger.Write(Services.Severity.Error, ex, "GetNotificationANdAlertSubscriptionForShares");
+                Logger.Write(Services.Severity.Error, ex, "GetNotificationAndAlertSubscriptionForShares");
                 httpErrorCode = (int)HttpStatusCode.InternalServerError;
                 response.error.errorCode = (int)HttpStatusCode.InternalServerError;
                 response.error.errorMessage = "Failed to get alert and notification subscriptions.";
@@ -574,9 +574,9 @@ namespace GALLANIX.WebServer.Controllers
         [HttpPost]
         [Route("drive/share/{shareId}/file/{fileId}")]
         [Route("contentstore/share/{shareId}/file/{fileId}")]
-        public IActionResult CreateFolderOnDriveShare2(int shareId, string fileId, [FromBody] AppMsg.FileResourceInfo fileResource)
+        public IActionResult CreateFolderOnDriveShare(int shareId, string fileId, [FromBody] AppMsg.FileResourceInfo fileResource)
         {
-            return StatusCode(201, new CVWebHandlerDrive().CreateFolderOnDriveShare2(shareId, fileId, fileResource));
+            return StatusCode(201, new CVWebHandlerDrive().CreateFolderOnDriveShare(shareId, fileId, fileResource));
         }
 
         [HttpPost]
@@ -636,9 +636,9 @@ namespace GALLANIX.WebServer.Controllers
         [HttpPut]
         [Route("Drive/Share/{shareId}/File/{fileId}/Action/Rename")]
         [Route("contentstore/share/{shareId}/file/{fileId}/action/rename")]
-        public IActionResult RenameFileOnDriveShare2(int shareId, string fileId, [FromBody] AppMsg.FileResourceInfo resourceInfo)
+        public IActionResult RenameFileOnDriveShare(int shareId, string fileId, [FromBody] AppMsg.FileResourceInfo resourceInfo)
         {
-            return Ok(new CVWebHandlerDrive().RenameFileOnDriveShare2(shareId, fileId, resourceInfo));
+            return Ok(new CVWebHandlerDrive().RenameFileOnDriveShare(shareId, fileId, resourceInfo));
         }
 
         [HttpPost]

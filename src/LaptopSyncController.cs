@@ -245,12 +245,9 @@ namespace GALLANIX.WebServer.Controllers
     /// <param name="req">unlink sync client request</param>
     /// <returns>The http response</returns>
     [HttpPut("SyncWebFolder/{syncWebFolderId}/Operation/Unlink")]
-    public IActionResult ForceSyncWebFolder(int syncWebFolderId, [FromBody] UnlinkSyncClientReq req)
+    public IActionResult UnlinkSyncWebFolder(int syncWebFolderId, [FromBody] UnlinkSyncClientReq req)
     {
-      // This overload shares the name ForceSyncWebFolder with the force endpoint and passes
-      // "ForceSyncWebFolder" as the caller label. Routing is by attribute, so the two are told
-      // apart by route and body type, not by method name.
-      syncWebFolderId = GetConvertParameter<int>("syncWebFolderId", "ForceSyncWebFolder");
+      syncWebFolderId = GetConvertParameter<int>("syncWebFolderId", "UnlinkSyncWebFolder");
 
       // The route id overwrites any id in the body, and a null syncWebFolder is forwarded
       // unchanged.

@@ -176,13 +176,13 @@ namespace GALLANIX.WebServer.Handlers
         {
             CommServeDiscussion discussion = FindDiscussion(d => d.entityType == entityType && d.entityGuid == entityGuid);
             return discussion == null ? Fail(new DiscussionOperationResp(), 404, "The entity has no discussion.")
-                : RetriveDiscussion(discussion.id, depth, commentStatus, wantReply, currentPage, sortDirection);
+                : RetrieveDiscussion(discussion.id, depth, commentStatus, wantReply, currentPage, sortDirection);
         }
 
         /// <summary>
         /// The discussion with a page of its comments.
         /// </summary>
-        public DiscussionOperationResp RetriveDiscussion(int discussionId, int depth, int commentStatus, int wantReply, int currentPage, SortDirection sortDirection)
+        public DiscussionOperationResp RetrieveDiscussion(int discussionId, int depth, int commentStatus, int wantReply, int currentPage, SortDirection sortDirection)
         {
             CommServeDiscussion discussion = FindDiscussion(d => d.id == discussionId);
             if (discussion == null)
@@ -440,7 +440,7 @@ namespace GALLANIX.WebServer.Handlers
                 return Fail(new DiscussionOperationResp(), refused != 0 ? refused : 400, "The discussion cannot be reached.");
             }
             GetCommentAPIHeaders(ref status, ref page, ref wantReply, ref sort);
-            return RetriveDiscussion(id, levels, status, wantReply, page, sort);
+            return RetrieveDiscussion(id, levels, status, wantReply, page, sort);
         }
 
         /// <summary>

@@ -192,7 +192,7 @@ namespace GALLANIX.WebServer.Handlers.Edge
         /// <summary>
         /// Creates a folder named as the request says under the share's folder with the GUID.
         /// </summary>
-        public EdgeItemInfo CreateFolderOnDriveShare2(int shareId, string fileId, FileResourceInfo fileResource)
+        public EdgeItemInfo CreateFolderOnDriveShare(int shareId, string fileId, FileResourceInfo fileResource)
         {
             return CreateFolderOnDriveShare(shareId, fileId, fileResource?.name);
         }
@@ -330,7 +330,7 @@ namespace GALLANIX.WebServer.Handlers.Edge
         /// <summary>
         /// Renames the share's item with the GUID to the request's name.
         /// </summary>
-        public EdgeItemInfo RenameFileOnDriveShare2(int shareId, string fileId, FileResourceInfo resourceInfo)
+        public EdgeItemInfo RenameFileOnDriveShare(int shareId, string fileId, FileResourceInfo resourceInfo)
         {
             return Rename(ItemScope.Share, shareId.ToString(), fileId, null, resourceInfo?.name);
         }
