@@ -61,7 +61,7 @@ namespace GALLANIX.WebServer.Controllers
             // file is in the user's own drive.
             bool bIsPublicShare = false;
             string fileName = string.Empty;
-            string bshareSecretToken = string.Empty;
+            string shareSecretToken = string.Empty;
             int shareId = 0;
 
             var webEditfileId = GetConvertParameter<string>("fileId", "WebEditPutPendingOpen");
@@ -72,14 +72,14 @@ namespace GALLANIX.WebServer.Controllers
 
 
             // Validate user provided file details.
-            var IsFileEditRequestValidated = ValidateFileEditRequest(webEditfileId, shareId, bIsPublicShare, true, ref fileName, ref bshareSecretToken);
+            var IsFileEditRequestValidated = ValidateFileEditRequest(webEditfileId, shareId, bIsPublicShare, true, ref fileName, ref shareSecretToken);
 
             if (IsFileEditRequestValidated)
             {
                 // The share id goes to the handler as a string, so an own-drive file is recorded
                 // with share id "0".
                 var response = webEditHandler.UpdatePendingEdit(webEditfileId, shareId.ToString(),
-                    bIsPublicShare, fileName, bshareSecretToken, LoggedInUserId);
+                    bIsPublicShare, fileName, shareSecretToken, LoggedInUserId);
 
 
                 Logger.Write(Severity.Debug, "Updated Pending Edit for file with provided GUID : " + webEditfileId, "WebEditPutPendingOpen", 73);
@@ -117,9 +117,9 @@ namespace GALLANIX.WebServer.Controllers
         /// <param name="bIsPublicShare">Flag to check if user requested access as public share user.</param>
         /// <param name="bvalidatePassword">validate Password token provided for edit request.</param>
         /// <param name="fileName">gets us base64 encoded complete path.</param>
-        /// <param name="bPassword">bPassword token to be used for response token</param>
+        /// <param name="sharePassword">Password token to be used for response token</param>
         /// <returns>true when share is valid and user is authorised to access, false otherwise.</returns>
-        public bool ValidateFileEditRequest(string fileId, int shareId, bool bIsPublicShare, bool bValidatePassword, ref string fileName, ref string bPassword)
+        public bool ValidateFileEditRequest(string fileId, int shareId, bool bIsPublicShare, bool bValidatePassword, ref string fileName, ref string sharePassword)
         {
             // Stays false unless an item with a non-empty path is found, so every early return and
             // every missing item yields false.
@@ -162,7 +162,7 @@ namespace GALLANIX.WebServer.Controllers
                         Logger.Write(Severity.Error, msg, "ValidateFileEditRequest", 140);
                         return false;
                     }
-                    bPassword = shareInfo.password;
+                    sharePassword = shareInfo.password;
                 }
 
                 // Check if requesting user is not the owner and share is expired.
